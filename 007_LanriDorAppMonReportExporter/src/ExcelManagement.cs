@@ -277,31 +277,26 @@ namespace LanriDor.AppMon.Report.Exporter
 			
 			Tempint += RangeCell - 1 ;
 			
-			// Past 'Z' the code moves one letter left. If no letter is left, an "A" is put in
-			// front and the remainder is counted from there, so "Z" with 2 becomes "AA".
+			// Past 'Z' the letter wraps round and the carry is added to the letter on its left.
+			// If no letter is left, one is put in front ('@' plus the carry), so "Z" with 2
+			// becomes "AA" and "AZ" with 2 becomes "BA".
 			if(Tempint > 90 )
 			{
-				LastPosition -= 1 ;
+				Cell = Cell.Substring(0,LastPosition) + Convert.ToChar(65 + (Tempint-65)%26) + Cell.Substring(LastPosition+1);
 
-				if(LastPosition < 0 )
+				if(LastPosition == 0 )
 				{
-					Tempint = Tempint - 90 ; 
-					Cell = "A"+Cell ;
+					Cell = "@"+Cell ;
+					LastPosition = 1 ;
+				}
 
-					return GetLastColumn(Cell,Tempint,Cell.Length-1);
-				}
-				else
-				{
-					return GetLastColumn(Cell,RangeCell,LastPosition);
-				}
+				return GetLastColumn(Cell,(Tempint-65)/26+1,LastPosition-1);
 			}
 			else
 			{
 				if(Cell.Length >= 1 )
 				{
-					Cell = Cell.Substring(0,LastPosition);
-
-					Cell = Cell + Convert.ToChar(Tempint);
+					Cell = Cell.Substring(0,LastPosition) + Convert.ToChar(Tempint) + Cell.Substring(LastPosition+1);
 				}
 			}
 

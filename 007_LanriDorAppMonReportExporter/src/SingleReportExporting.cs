@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Xml;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace LanriDor.AppMon.Report.Exporter
 {
