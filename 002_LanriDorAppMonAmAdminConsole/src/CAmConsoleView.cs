@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using LanriDor.AppMon;
+using LanriDor.AppMon.AmAdminEvent;
 
 namespace LanriDor.AppMon.AmAdminConsole
 {

@@ -4,10 +4,9 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using LanriDor.AppMon.Security;
+using LanriDor.AppMon.AmAdminEvent;
 using LanriDor.AppMon.AmAdminConsole;
 
-using LanriDor.Windows.Utilities;
 
 namespace LanriDor.AppMon.AmAdminConsole
 {

@@ -15,9 +15,7 @@ using Microsoft.Win32;
 using LanriDor.AppMon.Entities;
 
 // Base Lib
-using LanriDor.Exceptions;
-using LanriDor.Logger;
-using LanriDor.Configuration;
+using LanriDor.AppMon.AmAdminEvent;
 using LanriDor.AppMon.AmAdminConsole;
 
 namespace LanriDor.AppMon.AmAdminConsole {

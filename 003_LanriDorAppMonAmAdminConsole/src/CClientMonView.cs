@@ -7,7 +7,7 @@ using System.IO;
 using System.Xml;
 using System.Threading;
 
-using LanriDor.AppMon.Query;
+using LanriDor.AppMon.AmAdminEvent;
 using LanriDor.AppMon.AmAdminConsole;
 
 namespace LanriDor.AppMon.AmAdminConsole {

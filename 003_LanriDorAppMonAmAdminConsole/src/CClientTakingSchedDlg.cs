@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Xml;
 
 using LanriDor.AppMon.Entities;
+using LanriDor.AppMon.AmAdminEvent;
 
 namespace LanriDor.AppMon.AmAdminConsole
 {

@@ -662,7 +662,7 @@ namespace LanriDor.AppMon.AmAdminConsole
         }        
     }
 
-    internal abstract class AClientTree
+    internal abstract partial class AClientTree
     {
         public static int ClientTreeState = 0;
         public static bool UseGroupingFunction = false;

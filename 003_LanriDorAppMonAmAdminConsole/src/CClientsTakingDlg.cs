@@ -4,8 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Xml;
 
-using AmEngineLib;
-using AmConsInt;
+using LanriDor.AppMon.AmAdminEvent;
 
 namespace LanriDor.AppMon.AmAdminConsole
 {

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using LanriDor.AppMon;
+using LanriDor.AppMon.AmAdminEvent;
 
 namespace LanriDor.AppMon.AmAdminConsole
 {

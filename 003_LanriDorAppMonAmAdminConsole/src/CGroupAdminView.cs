@@ -9,6 +9,7 @@ using System.Xml;
 using System.Reflection;
 
 using LanriDor.AppMon;
+using LanriDor.AppMon.AmAdminEvent;
 
 namespace LanriDor.AppMon.AmAdminConsole
 {

@@ -10,6 +10,7 @@ using System.Resources;
 
 using LanriDor.AppMon;
 using LanriDor.AppMon.AmAdmin;
+using LanriDor.AppMon.AmAdminEvent;
 
 namespace LanriDor.AppMon.AmAdminConsole
 {

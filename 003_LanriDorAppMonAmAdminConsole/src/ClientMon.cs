@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using LanriDor.AppMon.GUIHelper;
 using LanriDor.AppMon.AmAdminConsole;
 using System.Xml;
 using System.Collections;
