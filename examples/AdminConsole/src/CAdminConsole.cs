@@ -13,7 +13,7 @@ namespace LanriDor.AppMon.AdminConsole
 	/// GetViewList, the default server localhost. The query engine is the in-process server
 	/// stand-in (stubs/AmServer).
 	/// </summary>
-	class CAdminConsole
+	public class CAdminConsole
 	{
 		[STAThread]
 		static int Main(string[] args)
@@ -41,16 +41,23 @@ namespace LanriDor.AppMon.AdminConsole
 				return 1;
 			}
 
+			Application.Run(OpenView(factory, name, server, view.Attributes["service"].Value));
+			return 0;
+		}
+
+		/// <summary>
+		/// Creates the named view for a server and joins it to the query engine.
+		/// </summary>
+		public static CAmConsoleView OpenView(IAmConsoleViewFactory factory, string name, string server, string service)
+		{
 			CAmConsoleView form = factory.CreateView(name, server);
 			form.QueryEngine = new CAmServerStub();
 			form.Server = server;
 			// The in-process stand-in takes no connection, so no port is chosen.
 			form.Port = 0;
-			form.Service = view.Attributes["service"].Value;
+			form.Service = service;
 			form.ViewName = name;
-
-			Application.Run(form);
-			return 0;
+			return form;
 		}
 	}
 }
