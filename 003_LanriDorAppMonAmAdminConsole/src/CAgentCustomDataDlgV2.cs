@@ -846,7 +846,7 @@ namespace LanriDor.AppMon.AmAdminConsole
                                 foreach (string gValue in CustomData.GroupValues.Values){
                                     gData = gData + string.Format("<custom-group value='{0}'/>", CorrectXmlString(gValue ?? ""));
                                 }
-                                if (gData!=""){
+                                {
                                     categorydata += string.Format("<param name='custom-group' value='{0}' id='{1}'>{2}</param>", CorrectXmlString(CustomData.Caption ?? ""), CustomData.CustomID, gData);
                                 }
                             }

@@ -297,7 +297,6 @@ namespace LanriDor.AppMon.AmAdminConsole
 
 		private void UpdateCustomList()
 		{
-			if (lstValue.Items.Count>0) 
 			{
 				GroupValues = new Hashtable();
 				for(int i = 0; i < lstValue.Items.Count; i++)

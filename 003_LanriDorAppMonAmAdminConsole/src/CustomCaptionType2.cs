@@ -155,8 +155,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 							userReqMap.Remove("<Select Value>");
 						}
 
-						// Index 0 is reserved for the placeholder, so group values are counted
-						// from 1 in enumeration order.
+						// Group values are counted from 1 in enumeration order; a value found
+						// there is selected by its text, since the list is sorted.
 						indexing++;
 						foreach( string temp in CustData.GroupValues.Values ) {
 							if( userReqMap[temp] == null )
@@ -174,15 +174,14 @@ namespace LanriDor.AppMon.AmAdminConsole
 							}
 							indexing++;
 						}
+						foreach( object temp in userReqMap.Values ) {
+							this.cboValue.Items.Remove( temp );
+						}
 						// Set before changing SelectedIndex so the selection made here does not
 						// raise SelectedEvent.
 						FirstAssign = true ;
-						if ( selectedIndex < this.cboValue.Items.Count )
-							this.cboValue.SelectedIndex	= selectedIndex;
+						this.cboValue.SelectedIndex	= this.cboValue.Items.IndexOf( 0 == selectedIndex ? "<Select Value>" : CustData.Value );
 					}
-				}
-				foreach( object temp in userReqMap.Values ) {
-					this.cboValue.Items.Remove( temp );
 				}
 
 				// With null data or no group values the list is emptied and disabled, whatever the
