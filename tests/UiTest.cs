@@ -25,7 +25,7 @@ static class UiTest
 	/// <summary>Opens the view with the stand-in as its engine and shows it (wait for its replies with Until).</summary>
 	public static CAmConsoleView Open( string name )
 	{
-		// The stand-in posts replies to the caller's context; xunit's own would post to the pool.
+		// The stand-in posts replies to the caller's context (Mono installs this one with the first control).
 		if ( !(SynchronizationContext.Current is WindowsFormsSynchronizationContext) )
 			SynchronizationContext.SetSynchronizationContext( new WindowsFormsSynchronizationContext() );
 		Boxes.Clear(); answers.Clear(); seen.Clear();
@@ -75,7 +75,9 @@ static class UiTest
 
 	static void Watch()
 	{
-		foreach ( Form f in new List<Form>( OpenForms() ) )
+		List<Form> forms = new List<Form>();
+		foreach ( Form f in Application.OpenForms ) forms.Add( f );
+		foreach ( Form f in forms )
 		{
 			if ( !f.Modal || !f.Visible || f.IsDisposed || seen.Contains( f ) )
 				continue;
@@ -85,11 +87,6 @@ static class UiTest
 			if ( answer( f ) ) { answers.Dequeue(); Boxes.Add( TextOf( f ) ); }
 			else seen.Remove( f );
 		}
-	}
-
-	static IEnumerable<Form> OpenForms()
-	{
-		foreach ( Form f in Application.OpenForms ) yield return f;
 	}
 
 	/// <summary>"Caption: text" of a message box, or the form's caption.</summary>
