@@ -298,6 +298,7 @@ internal class CAmClientResource {
 	/// a&lt;b&amp;c becomes a&amp;lt;b&amp;amp;c.
 	/// </summary>
 	private static string CorrectXmlString(string strXml) {
+		if( strXml == null ) return "";
 		strXml = strXml.Replace(@"&", @"&amp;");
 		strXml = strXml.Replace(@"'", @"&apos;");
 		strXml = strXml.Replace("\"", @"&quot;");
@@ -1191,7 +1192,7 @@ internal class CAmClientResource {
 				try { version = p.MainModule.FileVersionInfo.ProductVersion; } catch { version = ""; }
 				try { nonpaged = p.NonpagedSystemMemorySize.ToString(); } catch { nonpaged = ""; }
 				try { priority = p.PriorityClass.ToString(); } catch { priority = ""; }
-				try { cpu_time = p.TotalProcessorTime.Milliseconds.ToString(); } catch { cpu_time = ""; }
+				try { cpu_time = ((long)p.TotalProcessorTime.TotalMilliseconds).ToString(); } catch { cpu_time = ""; }
 
 				strResource += string.Format(
 					"<item caption='Process Name' value='{0}'>"
@@ -1248,7 +1249,7 @@ internal class CAmClientResource {
 				try { id = thread.Id.ToString(); } catch { id = ""; }
 				try { priority = thread.BasePriority.ToString(); } catch { priority = ""; }
 				try { priority_level = thread.PriorityLevel.ToString(); } catch { priority_level = ""; }
-				try { cputime = thread.TotalProcessorTime.Milliseconds.ToString(); } catch { cputime = ""; }
+				try { cputime = ((long)thread.TotalProcessorTime.TotalMilliseconds).ToString(); } catch { cputime = ""; }
 				// Start time uses invariant yyyy/MM/dd HH:mm:ss, so the output does not depend on
 				// the local culture.
 				try { starttime = thread.StartTime.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo); } catch { starttime = ""; }
