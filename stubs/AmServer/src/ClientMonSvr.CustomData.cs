@@ -65,9 +65,7 @@ namespace LanriDor.AppMon.Stubs
 
 			foreach ( XmlElement data in parameters.SelectNodes("/parameters/param[@name='custom-data']") )
 			{
-				XmlElement client = (XmlElement)clients.SelectSingleNode("client[@postal-code=" + Literal(data.GetAttribute("id")) + "]");
-				if ( null == client )
-					throw new CAmServerException(string.Format("Client '{0}' is not registered.", data.GetAttribute("id")));
+				XmlElement client = ExistingClient(data.GetAttribute("id"));
 				foreach ( XmlElement value in data.SelectNodes("custom") )
 				{
 					string id = FieldId(newIds, value.GetAttribute("custom-id"), value.GetAttribute("caption"));

@@ -23,16 +23,16 @@ namespace LanriDor.AppMon.Stubs
 			return DateTime.Now.ToString("yyyy/MM/dd HH:mm", CultureInfo.InvariantCulture);
 		}
 
-		private XmlElement Job(string name)
+		// The job's element, made when create is set; null for a job that never ran.
+		private XmlElement Job(string name, bool create)
 		{
 			if ( ClientTakingJob != name )
 				throw new CAmServerException(string.Format("Unknown job '{0}'.", name));
 			XmlElement job = (XmlElement)Area("jobs").SelectSingleNode("job[@name=" + Literal(name) + "]");
-			if ( null == job )
+			if ( null == job && create )
 			{
 				job = (XmlElement)Area("jobs").AppendChild(Store.CreateElement("job"));
 				job.SetAttribute("name", name);
-				job.SetAttribute("status", "idle");
 			}
 			return job;
 		}
@@ -41,7 +41,10 @@ namespace LanriDor.AppMon.Stubs
 		private string EnumJob(XmlDocument parameters)
 		{
 			StartScheduler();
-			XmlElement job = (XmlElement)Job(RequiredParam(parameters, "jobname")).CloneNode(true);
+			XmlElement job = Job(RequiredParam(parameters, "jobname"), false);
+			if ( null == job )
+				return ReplyInside("enum_job", "");
+			job = (XmlElement)job.CloneNode(true);
 			if ( "true" != Param(parameters, "details") )
 				job.IsEmpty = true;
 			return ReplyInside("enum_job", job.OuterXml);
@@ -51,7 +54,7 @@ namespace LanriDor.AppMon.Stubs
 		private string CreateJob(XmlDocument parameters)
 		{
 			StartScheduler();
-			XmlElement job = Job(RequiredParam(parameters, "jobname"));
+			XmlElement job = Job(RequiredParam(parameters, "jobname"), true);
 			if ( "busy" == job.GetAttribute("status") )
 				throw new CAmServerException("The job is already running.");
 

@@ -1,0 +1,188 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using LanriDor.AppMon;
+using LanriDor.AppMon.AmAdminConsole;
+using LanriDor.AppMon.AmAdminEvent;
+using LanriDor.AppMon.Entities;
+using Xunit;
+
+// Client Monitor's "Client Custom Data..." and "Clients Taking..." dialogs against the server stand-in.
+public class CustomDataJobTests
+{
+	const string Pc1 = "{11111111-1111-1111-1111-111111111111}";
+
+	class CReply : IAmQueryListener
+	{
+		public string Data;
+		public void QueryError( object sender, CAmEventArgs ea ) { Data = "<error/>"; }
+		public void QueryStart( object sender, CAmEventArgs ea ) { }
+		public void QueryProgress( object sender, CAmEventArgs ea ) { }
+		public void QueryResult( object sender, CAmEventArgs ea ) { Data = (string)ea.Data["data"]; }
+	}
+
+	static XmlDocument Call( CAmConsoleView view, string service, string fn, string prm )
+	{
+		CReply reply = new CReply();
+		view.QueryEngine.CallServiceFunction( reply, "localhost", 0, service, fn, prm, null, true );
+		UiTest.Until( () => null != reply.Data, fn );
+		XmlDocument doc = new XmlDocument();
+		doc.LoadXml( reply.Data );
+		return doc;
+	}
+
+	static string Custom( CAmConsoleView view, string caption )
+	{
+		XmlNode custom = Call( view, "ClientMonSvr", "get_client_list", "" ).SelectSingleNode(
+			"/details/clients/client[@postal-code='" + Pc1 + "']/custom-data/custom[@caption='" + caption + "']" );
+		return custom.Attributes["value"].Value + string.Concat( custom.SelectNodes( "custom-group/@value" ).Cast<XmlNode>()
+			.Select( g => "|" + g.Value ).OrderBy( g => g, StringComparer.Ordinal ) );
+	}
+
+	// Answers the custom data dialog once its client list has loaded: steps run posted to it, then it closes.
+	static void OnCustomDataDlg( Action<Form> steps )
+	{
+		UiTest.Answer( f =>
+		{
+			if ( !(f is CAgentCustomDataDlgV2) || UiTest.Get<ListView>( f, "lstUserView" ).Items.Count == 0 ) return false;
+			f.BeginInvoke( (MethodInvoker)delegate { steps( f ); f.Close(); } );
+			return true;
+		} );
+	}
+
+	// Apply, answer "Success.", wait for the list to reload.
+	static void Apply( Form dlg )
+	{
+		UiTest.Answer( DialogResult.OK );
+		UiTest.Click( dlg, "btnApply" );
+		UiTest.Until( () => !UiTest.Get<bool>( dlg, "BeginUpdate" ), "reload after Apply" );
+	}
+
+	static Control Editor( Form dlg, string caption ) { return (Control)UiTest.Get<Hashtable>( dlg, "CustomDataList" )[caption]; }
+
+	[Fact]
+	public void AddChoiceField_SetValue_Apply_ShowsInClientListAndGrouping()
+	{
+		CAmConsoleView view = UiTest.Open( "Client Monitor" );
+		OnCustomDataDlg( f =>
+		{
+			UiTest.Click( f, "btnAdd" );
+			ComboBox cbo = UiTest.Get<ComboBox>( Editor( f, "Site" ), "cboValue" );
+			cbo.SelectedIndex = cbo.Items.IndexOf( "Zeta" );
+			Apply( f );
+			// showing the client again must keep its stored choices (slip: sorted list, Hashtable index)
+			Apply( f );
+		} );
+		UiTest.Answer( a =>
+		{
+			UiTest.Get<TextBox>( a, "txtCaption" ).Text = "Site";
+			UiTest.Get<ComboBox>( a, "cboType" ).SelectedIndex = 1;
+			a.BeginInvoke( (MethodInvoker)delegate { UiTest.Click( a, "btnValues" ); UiTest.Click( a, "btnOK" ); } );
+			return true;
+		} );
+		UiTest.Answer( e =>
+		{
+			foreach ( string value in new string[] { "Zeta", "Alpha", "Beta" } )
+			{
+				UiTest.Click( e, "btnAdd" );
+				UiTest.Get<TextBox>( e, "txtValue" ).Text = value;
+				UiTest.Click( e, "txtValue_Leave" );
+			}
+			UiTest.Click( e, "btnClose" );
+			return true;
+		} );
+		UiTest.Click( view, "menuCustomData" );
+
+		Assert.Equal( "Zeta|Alpha|Beta|Zeta", Custom( view, "Site" ) );
+		Assert.Equal( "Sales|R&D|Sales|Support", Custom( view, "Department" ) );
+		UiTest.Click( view, "menuGrouping" );
+		Assert.Contains( "Site", UiTest.Get<ComboBox>( view, "cboGrouping" ).Items.Cast<object>().Select( o => o.ToString() ) );
+		view.Close();
+	}
+
+	[Fact]
+	public void DeleteLastChoiceValue_Apply_EmptiesTheList()
+	{
+		CAmConsoleView view = UiTest.Open( "Client Monitor" );
+		OnCustomDataDlg( f =>
+		{
+			UiTest.Click( Editor( f, "Department" ), "btnEdit" );
+			Apply( f );
+		} );
+		UiTest.Answer( e =>
+		{
+			ListView values = UiTest.Get<ListView>( e, "lstValue" );
+			while ( values.Items.Count > 0 ) { values.Items[0].Selected = true; UiTest.Click( e, "btnDelete" ); }
+			UiTest.Click( e, "btnClose" );
+			return true;
+		} );
+		UiTest.Click( view, "menuCustomData" );
+
+		Assert.Equal( "Sales", Custom( view, "Department" ) );
+		view.Close();
+	}
+
+	[Fact]
+	public void ClientsTaking_RunNow_RunsToIdleWithCounts()
+	{
+		CAmConsoleView view = UiTest.Open( "Client Monitor" );
+		string seen = "", labels = "", row = "";
+		UiTest.Answer( d =>
+		{
+			d.BeginInvoke( (MethodInvoker)delegate
+			{
+				Button run = UiTest.Get<Button>( d, "btnRun" );
+				UiTest.Until( () => run.Enabled, "enum_job" );
+				UiTest.Click( d, "btnRun" );
+				Label status = UiTest.Get<Label>( d, "labStatus" );
+				UiTest.Until( () => { seen += status.Text + ";"; return status.Text.EndsWith( "idle." ); }, "idle", 15000 );
+				foreach ( string lab in new string[] { "labStatus", "labTry", "labTaken", "labFailed" } )
+					labels += UiTest.Get<Label>( d, lab ).Text + ";";
+				foreach ( ListViewItem item in UiTest.Get<ListView>( d, "lvClients" ).Items )
+					row += item.Text + "=" + item.SubItems[1].Text + ( "" == item.SubItems[2].Text ? "" : "+" ) + ";";
+				d.Close();
+			} );
+			return true;
+		} );
+		UiTest.Click( view, "menuClientsTaking" );
+
+		Assert.Contains( "is running", seen );
+		Assert.Equal( "Clients taking process is idle.;Try: 5 clients;Taken: 3 clients;Failed: 2 clients;", labels );
+		Assert.Contains( "PC-SALES01=Taken+;", row );
+		Assert.Contains( "PC-LAB05=Failed: no answer;", row );
+		view.Close();
+	}
+
+	[Fact]
+	public void Schedule_SetThenGet_RoundTrips()
+	{
+		CAmConsoleView view = UiTest.Open( "Client Monitor" );
+		UiTest.Answer( d => { d.BeginInvoke( (MethodInvoker)delegate { UiTest.Click( d, "btnSchedule" ); d.Close(); } ); return true; } );
+		UiTest.Answer( s =>
+		{
+			// the seeded task: Monday and Thursday 09:30
+			if ( !UiTest.Get<CheckBox>( s, "chkThursday" ).Checked ) return false;
+			UiTest.Get<CheckBox>( s, "chkThursday" ).Checked = false;
+			UiTest.Get<CheckBox>( s, "chkEveryMonth" ).Checked = true;
+			UiTest.Get<ComboBox>( s, "cboMonthDay" ).SelectedIndex = 14;
+			UiTest.Get<DateTimePicker>( s, "dtMonthTime" ).Value = DateTime.Today.AddHours( 2 );
+			UiTest.Click( s, "btnOK" );
+			return true;
+		} );
+		UiTest.Answer( DialogResult.OK );
+		UiTest.Click( view, "menuClientsTaking" );
+
+		Assert.Contains( "Setting schedule succeeds.", string.Join( "|", UiTest.Boxes ) );
+		CSchedTask task = new CSchedTask();
+		Assert.True( task.FromXml( Call( view, "ServerAdmin", "get_schedule", "<parameters><param name='taskname' value='ClientTaking'/></parameters>" )
+			.SelectSingleNode( "/details/function/task" ) ) );
+		Assert.Equal( "create_job", task.FunctionName );
+		Assert.Single( task.Weekly );
+		Assert.Equal( 12, task.Monthly.Count );
+		CSchedTask.SMonthly month = (CSchedTask.SMonthly)task.Monthly[0];
+		Assert.Equal( "15 2:00", month.Day + " " + month.Hour + ":" + month.Minute.ToString( "00" ) );
+		view.Close();
+	}
+}
