@@ -175,12 +175,9 @@ namespace LanriDor.AppMon.AmAdminConsole
 
 		#endregion virtual
 
-		/// <summary>
-		/// The clone is a CDrawListItem, not a CDrawSoftwareListItem.
-		/// </summary>
 		public override CClientMonDraw Clone(TreeNode node, String postalCode)
 		{
-			return new CDrawListItem(View, node, postalCode, Function, this.XmlPath);
+			return new CDrawSoftwareListItem(View, node, postalCode, Function, this.XmlPath);
 		}
 
 		#endregion implement

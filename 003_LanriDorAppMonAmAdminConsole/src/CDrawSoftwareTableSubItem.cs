@@ -110,6 +110,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 				foreach(XmlNode SubNode in RowNode.ChildNodes){
 					Item.SubItems.Add(SubNode.Attributes["value"].InnerText);
 				}
+				while(Item.SubItems.Count<List.Columns.Count-1) Item.SubItems.Add("");
 				Item.SubItems.Add(Permitted.ToString());
 				if(!Permitted){ // 不正なソフトウェアの場合はアイコンを置き換え
 					// The "software exclam" icon replaces the normal one for software that is not
