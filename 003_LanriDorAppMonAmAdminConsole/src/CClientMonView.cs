@@ -811,7 +811,9 @@ namespace LanriDor.AppMon.AmAdminConsole {
 				//-----------------------------------
 				node.Nodes.Clear();
 
-				foreach(TreeNode n in newnode.Nodes) {
+				while(newnode.Nodes.Count > 0) {
+					TreeNode n = newnode.Nodes[0];
+					n.Remove();
 					node.Nodes.Add(n);
 				}
 
