@@ -22,6 +22,25 @@ namespace LanriDor.AppMon.AmAdminConsole
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(xmlData);
 
+			// Mono's TreeView renumbers its rows wrongly when a node is removed under a collapsed
+			// node (the filter state does that); an update block renumbers them once at its end.
+			View.tvClients.BeginUpdate();
+			try
+			{
+				DrawNodes(doc);
+			}
+			finally
+			{
+				View.tvClients.EndUpdate();
+			}
+
+			TreeNode selected = View.tvClients.SelectedNode;
+			if (null != selected && (selected.Tag is CDrawRoot || selected.Tag is CDrawNonRoot))
+				((CClientMonDraw)selected.Tag).DrawView(xmlData);
+		}
+
+		private void DrawNodes(XmlDocument doc)
+		{
 			TreeNode root = BuildRoot(View.tvClients);
 			BackupNode(root);
 			ArrayList clients = ManageClients(doc.SelectNodes("/details/clients/client"));
@@ -92,10 +111,6 @@ namespace LanriDor.AppMon.AmAdminConsole
 			{
 				others.Remove();
 			}
-
-			TreeNode selected = View.tvClients.SelectedNode;
-			if (null != selected && (selected.Tag is CDrawRoot || selected.Tag is CDrawNonRoot))
-				((CClientMonDraw)selected.Tag).DrawView(xmlData);
 		}
 
 		/// <summary>

@@ -800,6 +800,7 @@ namespace LanriDor.AppMon.AmAdminConsole {
 				}
 			}
 
+			tvClients.BeginUpdate();
 			foreach(TreeNode node in itg_table.Values) {
 				CClientMonDraw drawnode = (CClientMonDraw)node.Tag;
 				if(drawnode == null) { continue; }
@@ -811,9 +812,7 @@ namespace LanriDor.AppMon.AmAdminConsole {
 				//-----------------------------------
 				node.Nodes.Clear();
 
-				while(newnode.Nodes.Count > 0) {
-					TreeNode n = newnode.Nodes[0];
-					n.Remove();
+				foreach(TreeNode n in newnode.Nodes) {
 					node.Nodes.Add(n);
 				}
 
@@ -822,6 +821,7 @@ namespace LanriDor.AppMon.AmAdminConsole {
 				// are rebuilt.
 				Application.DoEvents();
 			}
+			tvClients.EndUpdate();
 
 			// Deselecting the root makes the Refresh below send a client-list query instead of
 			// redrawing the old root view.
