@@ -23,6 +23,14 @@ public class CustomDataJobTests
 		public void QueryResult( object sender, CAmEventArgs ea ) { Data = (string)ea.Data["data"]; }
 	}
 
+	static CAmConsoleView OpenMonitor()
+	{
+		CAmConsoleView view = UiTest.Open( "Client Monitor" );
+		TreeView tree = UiTest.Get<TreeView>( view, "tvClients" );
+		UiTest.Until( () => tree.Nodes.Count > 0 && tree.Nodes[0].Nodes.Count > 0, "the client tree" );
+		return view;
+	}
+
 	static XmlDocument Call( CAmConsoleView view, string service, string fn, string prm )
 	{
 		CReply reply = new CReply();
@@ -65,7 +73,7 @@ public class CustomDataJobTests
 	[Fact]
 	public void AddChoiceField_SetValue_Apply_ShowsInClientListAndGrouping()
 	{
-		CAmConsoleView view = UiTest.Open( "Client Monitor" );
+		CAmConsoleView view = OpenMonitor();
 		OnCustomDataDlg( f =>
 		{
 			UiTest.Click( f, "btnAdd" );
@@ -105,7 +113,7 @@ public class CustomDataJobTests
 	[Fact]
 	public void DeleteLastChoiceValue_Apply_EmptiesTheList()
 	{
-		CAmConsoleView view = UiTest.Open( "Client Monitor" );
+		CAmConsoleView view = OpenMonitor();
 		OnCustomDataDlg( f =>
 		{
 			UiTest.Click( Editor( f, "Department" ), "btnEdit" );
@@ -127,7 +135,7 @@ public class CustomDataJobTests
 	[Fact]
 	public void ClientsTaking_RunNow_RunsToIdleWithCounts()
 	{
-		CAmConsoleView view = UiTest.Open( "Client Monitor" );
+		CAmConsoleView view = OpenMonitor();
 		string seen = "", labels = "", row = "";
 		UiTest.Answer( d =>
 		{
@@ -158,7 +166,7 @@ public class CustomDataJobTests
 	[Fact]
 	public void Schedule_SetThenGet_RoundTrips()
 	{
-		CAmConsoleView view = UiTest.Open( "Client Monitor" );
+		CAmConsoleView view = OpenMonitor();
 		UiTest.Answer( d => { d.BeginInvoke( (MethodInvoker)delegate { UiTest.Click( d, "btnSchedule" ); d.Close(); } ); return true; } );
 		UiTest.Answer( s =>
 		{
