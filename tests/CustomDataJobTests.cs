@@ -12,8 +12,6 @@ using Xunit;
 // Client Monitor's "Client Custom Data..." and "Clients Taking..." dialogs against the server stand-in.
 public class CustomDataJobTests
 {
-	const string Pc1 = "{11111111-1111-1111-1111-111111111111}";
-
 	class CReply : IAmQueryListener
 	{
 		public string Data;
@@ -41,10 +39,11 @@ public class CustomDataJobTests
 		return doc;
 	}
 
-	static string Custom( CAmConsoleView view, string caption )
+	// "value|choice|..." of a client's field in get_client_list, choices sorted
+	static string Custom( CAmConsoleView view, string machine, string caption )
 	{
 		XmlNode custom = Call( view, "ClientMonSvr", "get_client_list", "" ).SelectSingleNode(
-			"/details/clients/client[@postal-code='" + Pc1 + "']/custom-data/custom[@caption='" + caption + "']" );
+			"/details/clients/client[@machine-name='" + machine + "']/custom-data/custom[@caption='" + caption + "']" );
 		return custom.Attributes["value"].Value + string.Concat( custom.SelectNodes( "custom-group/@value" ).Cast<XmlNode>()
 			.Select( g => "|" + g.Value ).OrderBy( g => g, StringComparer.Ordinal ) );
 	}
@@ -80,7 +79,12 @@ public class CustomDataJobTests
 			ComboBox cbo = UiTest.Get<ComboBox>( Editor( f, "Site" ), "cboValue" );
 			cbo.SelectedIndex = cbo.Items.IndexOf( "Zeta" );
 			Apply( f );
-			// showing the client again must keep its stored choices (slip: sorted list, Hashtable index)
+			// the reload shows PC-SALES01 again: its stored choices must stay (slip: sorted list, Hashtable index)
+			ListView clients = UiTest.Get<ListView>( f, "lstUserView" );
+			clients.Items[0].Selected = false;
+			clients.Items[1].Selected = true;
+			clients.Items[2].Selected = true;
+			cbo.SelectedIndex = cbo.Items.IndexOf( "Beta" );
 			Apply( f );
 		} );
 		UiTest.Answer( a =>
@@ -103,8 +107,9 @@ public class CustomDataJobTests
 		} );
 		UiTest.Click( view, "menuCustomData" );
 
-		Assert.Equal( "Zeta|Alpha|Beta|Zeta", Custom( view, "Site" ) );
-		Assert.Equal( "Sales|R&D|Sales|Support", Custom( view, "Department" ) );
+		Assert.Equal( "Zeta|Alpha|Beta|Zeta", Custom( view, "PC-SALES01", "Site" ) );
+		Assert.Equal( "Sales|R&D|Sales|Support", Custom( view, "PC-SALES01", "Department" ) );
+		Assert.Equal( "Beta|Alpha|Beta|Zeta", Custom( view, "PC-NEW03", "Site" ) );
 		UiTest.Click( view, "menuGrouping" );
 		Assert.Contains( "Site", UiTest.Get<ComboBox>( view, "cboGrouping" ).Items.Cast<object>().Select( o => o.ToString() ) );
 		view.Close();
@@ -128,7 +133,7 @@ public class CustomDataJobTests
 		} );
 		UiTest.Click( view, "menuCustomData" );
 
-		Assert.Equal( "Sales", Custom( view, "Department" ) );
+		Assert.Equal( "Sales", Custom( view, "PC-SALES01", "Department" ) );
 		view.Close();
 	}
 

@@ -97,7 +97,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 			this.btnValues.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.btnValues.Location = new System.Drawing.Point(230, 66);
 			this.btnValues.Name = "btnValues";
-			this.btnValues.Size = new System.Drawing.Size(25, 20);
+			this.btnValues.Size = new System.Drawing.Size(25, 25);
 			this.btnValues.TabIndex = 3;
 			this.btnValues.Text = "...";
 			this.btnValues.Click += new System.EventHandler(this.btnValues_Click);

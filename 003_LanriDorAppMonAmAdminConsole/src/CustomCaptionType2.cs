@@ -181,6 +181,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 						// raise SelectedEvent.
 						FirstAssign = true ;
 						this.cboValue.SelectedIndex	= this.cboValue.Items.IndexOf( 0 == selectedIndex ? "<Select Value>" : CustData.Value );
+						// An unchanged index raises no event, so the flag is cleared here as well.
+						FirstAssign = false ;
 					}
 				}
 
