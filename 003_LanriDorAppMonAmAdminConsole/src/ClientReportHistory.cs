@@ -342,7 +342,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 		private void DeleteFolder(DirectoryInfo directory)
 		{
 			//cannot delete folder report
-			if(directory.Name != base_Directory && directory.GetDirectories().Length==0 && directory.GetFiles().Length == 0)
+			if(directory.FullName != new DirectoryInfo(base_Directory).FullName && directory.GetDirectories().Length==0 && directory.GetFiles().Length == 0)
 			{
 				Directory.Delete(directory.FullName);
 				DirectoryInfo parentDirectory = new DirectoryInfo(directory.Parent.FullName);

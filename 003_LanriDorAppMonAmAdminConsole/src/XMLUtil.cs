@@ -398,10 +398,9 @@ namespace LanriDor.AppMon.AmAdminConsole
 					{
 						string key = enumerator.Key.ToString();
 						string val = enumerator.Value.ToString();
-						// StartsWith without the colon also matches other groups sharing the
-						// prefix, e.g. "CPU" matches "CPU2:x". Hashtable order is not defined, so
-						// section order within a group may vary.
-						if(key.StartsWith(item1))
+						// Hashtable order is not defined, so section order within a group may
+						// vary.
+						if(key.StartsWith(item1 + ":"))
 						{
 							itemLevel2 += val;
 						}
