@@ -327,6 +327,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 
 		private void QueryClientInfo(ListViewItem item, string function)
 		{
+			QueryEngine.CallServiceFunction(this, Server, Port, Service, function, string.Format("<parameters><param name='machine-name' value='{0}'/></parameters>", System.Security.SecurityElement.Escape(item.Text)), item, true);
 		}
 
 		private void OpenOutputFile()

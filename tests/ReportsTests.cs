@@ -1,0 +1,119 @@
+// Reports and History views: each report kind generated from the server stand-in and saved to the
+// history, exported through the CSV (and Excel) plug-ins, listed and deleted in History.
+using System;
+using System.Collections;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using LanriDor.AppMon.AmAdminConsole;
+using Xunit;
+
+public class ReportsTests
+{
+	static readonly string History = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Reports/history");
+
+	static TreeNode Node(TreeNodeCollection Nodes, string Text)
+	{
+		foreach(TreeNode N in Nodes)
+		{
+			TreeNode Found = N.Text == Text ? N : Node(N.Nodes, Text);
+			if(Found != null) return Found;
+		}
+		return null;
+	}
+
+	/// <summary>Generates a report of one kind and returns its saved HTML; its folder holds detail.xml.</summary>
+	static string Generate(CAmConsoleView View, int Kind, string Computer, params string[] Categories)
+	{
+		UiTest.Get<ComboBox>(View, "cboType").SelectedIndex = Kind;
+		ListView Computers = UiTest.Get<ListView>(View, "lvComputer");
+		if(Kind == 2) UiTest.Until(() => Computers.Items.Count == 1, "the changed computers");
+		TreeView Tree = UiTest.Get<TreeView>(View, "tvCriteria");
+		Tree.Nodes[0].Checked = true;
+		Tree.Nodes[0].Checked = false;
+		foreach(string C in Categories) Node(Tree.Nodes, C).Checked = true;
+		foreach(ListViewItem Item in Computers.Items) Item.Selected = Item.Text == Computer;
+		object Before = UiTest.Get<Hashtable>(View, "ReportDetail");
+		UiTest.Click(View, "btnGenerate");
+		UiTest.Until(() => UiTest.Get<Hashtable>(View, "ReportDetail") != Before, "the report");
+		Hashtable Detail = UiTest.Get<Hashtable>(View, "ReportDetail");
+		string Html = Directory.GetFiles(History, Detail["report"] + ".html", SearchOption.AllDirectories).Single();
+		Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(Html), "detail.xml")));
+		return File.ReadAllText(Html);
+	}
+
+	/// <summary>Exports the current report and returns the names of the files written.</summary>
+	static string Export(CAmConsoleView View, string Type, string Dest)
+	{
+		UiTest.Get<ComboBox>(View, "cboExport").SelectedItem = Type;
+		UiTest.Get<TextBox>(View, "txtExportPath").Text = Dest;
+		UiTest.Click(View, "btnExport");
+		UiTest.Until(() => UiTest.Boxes.Any(B => B.Contains(Dest)), "the export");
+		string[] Files = Directory.Exists(Dest) ? Directory.GetFiles(Dest) : new string[] { Dest + ".xls" };
+		return string.Join(",", Files.Where(File.Exists).Select(Path.GetFileName).OrderBy(F => F).ToArray());
+	}
+
+	[Fact]
+	public void EachKindIsGeneratedSavedExportedAndDeleted()
+	{
+		if(Directory.Exists(History)) Directory.Delete(History, true);
+		string Out = Path.Combine(Path.GetTempPath(), "reports" + Guid.NewGuid().ToString("N"));
+		CAmConsoleView View = UiTest.Open("Reports");
+		UiTest.Until(() => UiTest.Get<ListView>(View, "lvComputer").Items.Count == 4 && UiTest.Get<TreeView>(View, "tvCriteria").Nodes.Count == 1, "computers and categories");
+
+		string All = Generate(View, 0, null, "CPU", "Software");
+		Assert.Contains("Intel Pentium 4 2.80GHz", All);
+		Assert.Contains("Adobe Reader 7.0", All);
+		Assert.Equal("Motherboard_CPU.CSV,Software.CSV,Summary.CSV", Export(View, "CSV", Path.Combine(Out, "all")));
+		Assert.Equal("excel.xls", Export(View, "Excel", Path.Combine(Out, "excel")));
+
+		Assert.Contains("WDC WD1200JB", Generate(View, 1, "PC-DEV02", "Disk Drives"));
+		Assert.Equal("Storage_Disk_Drives.CSV", Export(View, "CSV", Path.Combine(Out, "single")));
+
+		string Compare = Generate(View, 2, "PC-DEV02");
+		Assert.Contains("11.0.5510.0", Compare);
+		Assert.Contains("ST340014A", Compare);
+		Assert.Equal("Software_Software_.CSV,Storage_Disk_Drives_.CSV", Export(View, "CSV", Path.Combine(Out, "compare")));
+
+		Assert.Contains("PC-LAB05", Generate(View, 3, null));
+		Assert.Equal("LastUpdate.CSV", Export(View, "CSV", Path.Combine(Out, "lastupdate")));
+		View.Close();
+		Directory.Delete(Out, true);
+
+		// History lists the four; deleting each leaves the history folder itself.
+		View = UiTest.Open("History");
+		ListView List = UiTest.Get<ListView>(View, "lvHistory");
+		Assert.Equal(4, List.Items.Count);
+		for(int i = 4; i > 0; i--)
+		{
+			List.Items[0].Selected = true;
+			UiTest.Answer(DialogResult.Yes);
+			UiTest.Click(View, "btnDelete");
+			UiTest.Until(() => List.Items.Count == i - 1, "the delete");
+		}
+		Assert.Empty(Directory.GetFileSystemEntries(History));
+		View.Close();
+	}
+
+	[Fact]
+	public void DetailGroupsTakeOnlyTheirOwnTables()
+	{
+		string Dir = Path.Combine(Path.GetTempPath(), "detail" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(Dir);
+		DataSet Set = new DataSet("Reports");
+		foreach(string Name in new string[] { "CPU:Speed", "CPU2:Speed" })
+		{
+			DataTable T = Set.Tables.Add(Name);
+			T.Columns.Add("DID", typeof(int));
+			T.Columns.Add("ColumnHeader");
+			T.Columns.Add("Data");
+			T.Rows.Add(1, "Clock", Name);
+		}
+		Set.WriteXml(Path.Combine(Dir, "data.xml"), XmlWriteMode.WriteSchema);
+		XMLUtil.XSLDetail(null, Path.Combine(Dir, "data.xml"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Reports/template/Report.xsl"), Path.Combine(Dir, "out.xsl"));
+		string Xsl = File.ReadAllText(Path.Combine(Dir, "out.xsl"));
+		Directory.Delete(Dir, true);
+		Assert.Equal(2, Xsl.Split(new string[] { "<h4>" }, StringSplitOptions.None).Length - 1);
+	}
+}
