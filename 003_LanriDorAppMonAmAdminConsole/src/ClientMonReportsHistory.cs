@@ -38,28 +38,28 @@ namespace LanriDor.AppMon.AmAdminConsole
 			//
 			// btnRefresh
 			//
-			this.btnRefresh.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
+			this.btnRefresh.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.btnRefresh.Location = new System.Drawing.Point(0, 3);
 			this.btnRefresh.Name = "btnRefresh";
-			this.btnRefresh.Size = new System.Drawing.Size(77, 20);
+			this.btnRefresh.Size = new System.Drawing.Size(77, 23);
 			this.btnRefresh.Text = "Refresh";
 			this.btnRefresh.Click += new System.EventHandler(this.btnRefresh_Click);
 			//
 			// btnShow
 			//
-			this.btnShow.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
+			this.btnShow.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.btnShow.Location = new System.Drawing.Point(78, 3);
 			this.btnShow.Name = "btnShow";
-			this.btnShow.Size = new System.Drawing.Size(77, 20);
+			this.btnShow.Size = new System.Drawing.Size(77, 23);
 			this.btnShow.Text = "Show";
 			this.btnShow.Click += new System.EventHandler(this.btnShow_Click);
 			//
 			// btnDelete
 			//
-			this.btnDelete.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
+			this.btnDelete.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.btnDelete.Location = new System.Drawing.Point(166, 3);
 			this.btnDelete.Name = "btnDelete";
-			this.btnDelete.Size = new System.Drawing.Size(77, 20);
+			this.btnDelete.Size = new System.Drawing.Size(77, 23);
 			this.btnDelete.Text = "Delete";
 			this.btnDelete.Click += new System.EventHandler(this.btnDelete_Click);
 			//
@@ -70,7 +70,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 			this.panel1.Controls.Add(this.btnDelete);
 			this.panel1.Dock = System.Windows.Forms.DockStyle.Top;
 			this.panel1.Name = "panel1";
-			this.panel1.Size = new System.Drawing.Size(700, 26);
+			this.panel1.Size = new System.Drawing.Size(700, 28);
 			//
 			// lvHistory
 			//
@@ -139,6 +139,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 				XmlNode text = doc.SelectSingleNode("/detail/description[@name='description']/desdata[@name='description']");
 				item.SubItems.Add(null == text ? "" : text.InnerText);
 			}
+			foreach(ColumnHeader ch in lvHistory.Columns)
+				ch.Width = -2;
 			TextLabelSmall = string.Format("{0} saved report(s)", lvHistory.Items.Count);
 		}
 

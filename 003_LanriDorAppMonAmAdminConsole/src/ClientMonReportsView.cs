@@ -99,10 +99,10 @@ namespace LanriDor.AppMon.AmAdminConsole
 			this.cboType.Name = "cboType";
 			this.cboType.Size = new System.Drawing.Size(180, 21);
 			this.cboType.SelectedIndexChanged += new System.EventHandler(this.cboType_SelectedIndexChanged);
-			this.btnGenerate.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
+			this.btnGenerate.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.btnGenerate.Location = new System.Drawing.Point(266, 3);
 			this.btnGenerate.Name = "btnGenerate";
-			this.btnGenerate.Size = new System.Drawing.Size(77, 20);
+			this.btnGenerate.Size = new System.Drawing.Size(77, 23);
 			this.btnGenerate.Text = "Generate";
 			this.btnGenerate.Click += new System.EventHandler(this.btnGenerate_Click);
 			AddLabel(this.panelOptions, "Export as:", 4, 32);
@@ -113,23 +113,23 @@ namespace LanriDor.AppMon.AmAdminConsole
 			this.txtExportPath.Location = new System.Drawing.Point(166, 29);
 			this.txtExportPath.Name = "txtExportPath";
 			this.txtExportPath.Size = new System.Drawing.Size(360, 20);
-			this.btnBrowse.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
+			this.btnBrowse.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.btnBrowse.Location = new System.Drawing.Point(530, 29);
 			this.btnBrowse.Name = "btnBrowse";
-			this.btnBrowse.Size = new System.Drawing.Size(28, 20);
+			this.btnBrowse.Size = new System.Drawing.Size(28, 23);
 			this.btnBrowse.Text = "...";
 			this.btnBrowse.Click += new System.EventHandler(this.btnBrowse_Click);
 			this.btnExport.Enabled = false;
-			this.btnExport.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
+			this.btnExport.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.btnExport.Location = new System.Drawing.Point(562, 29);
 			this.btnExport.Name = "btnExport";
-			this.btnExport.Size = new System.Drawing.Size(77, 20);
+			this.btnExport.Size = new System.Drawing.Size(77, 23);
 			this.btnExport.Text = "Export";
 			this.btnExport.Click += new System.EventHandler(this.btnExport_Click);
 			this.panelOptions.Controls.AddRange(new System.Windows.Forms.Control[]{ this.cboType, this.btnGenerate, this.cboExport, this.txtExportPath, this.btnBrowse, this.btnExport });
 			this.panelOptions.Dock = System.Windows.Forms.DockStyle.Top;
 			this.panelOptions.Name = "panelOptions";
-			this.panelOptions.Size = new System.Drawing.Size(760, 56);
+			this.panelOptions.Size = new System.Drawing.Size(760, 58);
 			//
 			// panelCondition: summary, order, filter and description
 			//
