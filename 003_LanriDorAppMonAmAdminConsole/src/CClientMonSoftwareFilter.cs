@@ -59,7 +59,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 			this.lstFilters.SelectionMode = System.Windows.Forms.SelectionMode.MultiExtended;
 			this.lstFilters.Size = new System.Drawing.Size(312, 160);
 			this.lstFilters.Sorted = true;
-			this.lstFilters.TabIndex = 0;
+			this.lstFilters.TabIndex = 2;
 			this.lstFilters.SelectedIndexChanged += new System.EventHandler(this.lstFilters_SelectedIndexChanged);
 			//
 			// txtName
@@ -67,7 +67,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 			this.txtName.Location = new System.Drawing.Point(8, 196);
 			this.txtName.Name = "txtName";
 			this.txtName.Size = new System.Drawing.Size(176, 20);
-			this.txtName.TabIndex = 1;
+			this.txtName.TabIndex = 0;
 			this.txtName.TextChanged += new System.EventHandler(this.lstFilters_SelectedIndexChanged);
 			//
 			// btnAdd
@@ -76,7 +76,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 			this.btnAdd.Location = new System.Drawing.Point(188, 195);
 			this.btnAdd.Name = "btnAdd";
 			this.btnAdd.Size = new System.Drawing.Size(64, 22);
-			this.btnAdd.TabIndex = 2;
+			this.btnAdd.TabIndex = 1;
 			this.btnAdd.Text = "Add";
 			this.btnAdd.Click += new System.EventHandler(this.btnAdd_Click);
 			//

@@ -25,7 +25,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 		private System.Windows.Forms.Label labVersion;
 		private System.Windows.Forms.TextBox txtVersion;
 		private System.Windows.Forms.Label labLicense;
-		private System.Windows.Forms.NumericUpDown numLicense;
+		private System.Windows.Forms.TextBox txtLicense;
 		private System.Windows.Forms.Button btnOK;
 		private System.Windows.Forms.Button btnCancel;
 
@@ -42,10 +42,9 @@ namespace LanriDor.AppMon.AmAdminConsole
 			this.labVersion = new System.Windows.Forms.Label();
 			this.txtVersion = new System.Windows.Forms.TextBox();
 			this.labLicense = new System.Windows.Forms.Label();
-			this.numLicense = new System.Windows.Forms.NumericUpDown();
+			this.txtLicense = new System.Windows.Forms.TextBox();
 			this.btnOK = new System.Windows.Forms.Button();
 			this.btnCancel = new System.Windows.Forms.Button();
-			((System.ComponentModel.ISupportInitialize)(this.numLicense)).BeginInit();
 			this.SuspendLayout();
 			//
 			// labName
@@ -83,13 +82,13 @@ namespace LanriDor.AppMon.AmAdminConsole
 			this.labLicense.Size = new System.Drawing.Size(80, 16);
 			this.labLicense.Text = "License Max:";
 			//
-			// numLicense
+			// txtLicense
 			//
-			this.numLicense.Location = new System.Drawing.Point(96, 64);
-			this.numLicense.Maximum = new System.Decimal(99999);
-			this.numLicense.Name = "numLicense";
-			this.numLicense.Size = new System.Drawing.Size(80, 20);
-			this.numLicense.TabIndex = 2;
+			this.txtLicense.Location = new System.Drawing.Point(96, 64);
+			this.txtLicense.Name = "txtLicense";
+			this.txtLicense.Size = new System.Drawing.Size(80, 20);
+			this.txtLicense.TabIndex = 2;
+			this.txtLicense.Text = "0";
 			//
 			// btnOK
 			//
@@ -123,7 +122,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 																		  this.labVersion,
 																		  this.txtVersion,
 																		  this.labLicense,
-																		  this.numLicense,
+																		  this.txtLicense,
 																		  this.btnOK,
 																		  this.btnCancel});
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
@@ -133,7 +132,6 @@ namespace LanriDor.AppMon.AmAdminConsole
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Load += new System.EventHandler(this.CClientMonSoftwareManageLicense_Load);
-			((System.ComponentModel.ISupportInitialize)(this.numLicense)).EndInit();
 			this.ResumeLayout(false);
 		}
 
@@ -144,7 +142,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 			{
 				txtName.Text = ESoftwareInfo.Name;
 				txtVersion.Text = ESoftwareInfo.Version;
-				numLicense.Value = Math.Min(Math.Max(ESoftwareInfo.License, 0), (int)numLicense.Maximum);
+				txtLicense.Text = ESoftwareInfo.License.ToString();
 			}
 		}
 
@@ -156,12 +154,19 @@ namespace LanriDor.AppMon.AmAdminConsole
 				txtName.Focus();
 				return;
 			}
+			int license;
+			if(!int.TryParse(txtLicense.Text.Trim(), out license) || license < 0)
+			{
+				CMsgBox.Error(this, "Please input the license count as a number of 0 or more.");
+				txtLicense.Focus();
+				return;
+			}
 			string xmlRequest = string.Format(
 				"<software_informations><software_info softid=\"{0}\" name=\"{1}\" version=\"{2}\" license=\"{3}\"/></software_informations>",
 				(ESoftwareInfo == null) ? -1 : ESoftwareInfo.SoftwareID,
 				System.Security.SecurityElement.Escape(txtName.Text.Trim()),
 				System.Security.SecurityElement.Escape(txtVersion.Text.Trim()),
-				(int)numLicense.Value);
+				license);
 			if(!QueryEngine.CallServiceFunction(this, Server, Port, Service, "set_software_license", xmlRequest, null, true))
 			{
 				CMsgBox.Error(this, "Permission denied.");
