@@ -178,7 +178,7 @@ namespace LanriDor.AppMon.Stubs
 			foreach ( XmlElement other in Area("licenses").SelectNodes("software_info") )
 			{
 				if ( other.GetAttribute("softid") != softid && other.GetAttribute("name") == name && other.GetAttribute("version") == version )
-					throw new CAmServerException(string.Format("'{0} {1}' is already registered.", name, version));
+					throw new CAmServerException(string.Format("'{0}' is already registered.", (name + " " + version).Trim()));
 			}
 
 			XmlElement license;
