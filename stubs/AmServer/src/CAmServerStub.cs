@@ -83,6 +83,8 @@ namespace LanriDor.AppMon.Stubs
 					seed.Load(reader);
 				Store.DocumentElement.AppendChild(Store.ImportNode(seed.DocumentElement, true));
 			}
+			// seeded schedules run without waiting for a schedule call
+			StartScheduler();
 		}
 
 		private static Hashtable FindFunctions()
