@@ -20,7 +20,7 @@ static class UiTest
 	/// <summary>"Caption: text" of every modal form seen since Open, in order.</summary>
 	public static List<string> Boxes = new List<string>();
 	static Queue<Func<Form, bool>> answers = new Queue<Func<Form, bool>>();
-	static List<Form> seen = new List<Form>();
+	static Dictionary<Form, DateTime> seen = new Dictionary<Form, DateTime>();
 
 	/// <summary>Opens the view with the stand-in as its engine and shows it (wait for its replies with Until).</summary>
 	public static CAmConsoleView Open( string name )
@@ -67,7 +67,8 @@ static class UiTest
 	}
 
 	/// <summary>Queues an answer for the next modal form; it returns false to be asked again on
-	/// the next tick (e.g. until a list has filled). A modal with no answer queued is cancelled.</summary>
+	/// the next tick (e.g. until a list has filled). A modal with no answer queued is cancelled.
+	/// An answer that clicks a button opening another modal must click later: f.BeginInvoke(...).</summary>
 	public static void Answer( Func<Form, bool> answer ) { answers.Enqueue( answer ); }
 
 	/// <summary>Queues closing the next modal form (a message box too) with result.</summary>
@@ -79,12 +80,17 @@ static class UiTest
 		foreach ( Form f in Application.OpenForms ) forms.Add( f );
 		foreach ( Form f in forms )
 		{
-			if ( !f.Modal || !f.Visible || f.IsDisposed || seen.Contains( f ) )
+			if ( !f.Modal || !f.Visible || f.IsDisposed )
 				continue;
-			if ( answers.Count == 0 ) { seen.Add( f ); Boxes.Add( TextOf( f ) ); f.DialogResult = DialogResult.Cancel; continue; }
-			Func<Form, bool> answer = answers.Peek();
-			seen.Add( f );
-			if ( answer( f ) ) { answers.Dequeue(); Boxes.Add( TextOf( f ) ); }
+			if ( seen.ContainsKey( f ) )
+			{
+				// Answered yet still open after 10 s (e.g. its OK was refused): cancel it, never hang.
+				if ( DateTime.Now > seen[f] ) { seen[f] = DateTime.MaxValue; Boxes.Add( "Stuck: " + TextOf( f ) ); f.DialogResult = DialogResult.Cancel; }
+				continue;
+			}
+			seen[f] = DateTime.Now.AddSeconds( 10 );
+			if ( answers.Count == 0 ) { Boxes.Add( TextOf( f ) ); f.DialogResult = DialogResult.Cancel; }
+			else if ( answers.Peek()( f ) ) { answers.Dequeue(); Boxes.Add( TextOf( f ) ); }
 			else seen.Remove( f );
 		}
 	}
