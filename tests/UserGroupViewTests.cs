@@ -136,35 +136,39 @@ public class UserGroupViewTests
 		}
 	}
 
-	[Fact]
-	public void UserAccountsRemovesUserOnYes()
+	[Theory]
+	[InlineData( "User Accounts", "bob", "btnRemove", "user" )]
+	[InlineData( "User Groups", "reports", "menuRemove", "group" )]
+	public void ViewRemovesOnYesOnly( string name, string row, string member, string kind )
 	{
-		using ( CAmConsoleView view = UiTest.Open( "User Accounts" ) )
+		using ( CAmConsoleView view = UiTest.Open( name ) )
 		{
 			ListView list = List( view, 3 );
-			Select( list, "bob" );
+			Select( list, row );
 			UiTest.Answer( DialogResult.No );
-			UiTest.Click( view, "btnRemove" );
+			UiTest.Click( view, member );
 			UiTest.Pump( 200 );
 			Assert.Equal( 3, list.Items.Count );
 			UiTest.Answer( DialogResult.Yes );
-			UiTest.Click( view, "btnRemove" );
+			UiTest.Click( view, member );
 			List( view, 2 );
-			Assert.Null( Row( list, "bob" ) );
-			Assert.Equal( "Question: Do you want to remove user 'bob'?", UiTest.Boxes[1] );
+			Assert.Null( Row( list, row ) );
+			Assert.Equal( "Question: Do you want to remove " + kind + " '" + row + "'?", UiTest.Boxes[1] );
 		}
 	}
 
-	[Fact]
-	public void UserAccountsShowsServerRefusal()
+	[Theory]
+	[InlineData( "User Accounts", "bob", "x", "Error: User 'bob' already exists." )]
+	[InlineData( "User Groups", "ops", null, "Error: Group 'ops' already exists." )]
+	public void ViewShowsServerRefusal( string name, string existing, string password, string expected )
 	{
-		using ( CAmConsoleView view = UiTest.Open( "User Accounts" ) )
+		using ( CAmConsoleView view = UiTest.Open( name ) )
 		{
 			List( view, 3 );
-			UiTest.Answer( Fill( "bob", "x", "x", "ops" ) );
+			UiTest.Answer( Fill( existing, password, password, null ) );
 			UiTest.Click( view, "btnNew" );
 			UiTest.Until( () => UiTest.Boxes.Count == 2, "the error box" );
-			Assert.Equal( "Error: User 'bob' already exists.", UiTest.Boxes[1] );
+			Assert.Equal( expected, UiTest.Boxes[1] );
 		}
 	}
 
@@ -213,34 +217,6 @@ public class UserGroupViewTests
 			UiTest.Click( view, "btnEdit" );
 			UiTest.Until( () => "ClientMonSvr,SecureAdmin" == Row( list, "reports" ), "the new modules" );
 			Assert.Equal( "Edit Group", UiTest.Boxes[0] );
-		}
-	}
-
-	[Fact]
-	public void UserGroupsRemovesGroupOnYes()
-	{
-		using ( CAmConsoleView view = UiTest.Open( "User Groups" ) )
-		{
-			ListView list = List( view, 3 );
-			Select( list, "reports" );
-			UiTest.Answer( DialogResult.Yes );
-			UiTest.Click( view, "menuRemove" );
-			List( view, 2 );
-			Assert.Null( Row( list, "reports" ) );
-			Assert.Equal( "Question: Do you want to remove group 'reports'?", UiTest.Boxes[0] );
-		}
-	}
-
-	[Fact]
-	public void UserGroupsShowsServerRefusal()
-	{
-		using ( CAmConsoleView view = UiTest.Open( "User Groups" ) )
-		{
-			List( view, 3 );
-			UiTest.Answer( Fill( "ops", null, null, "ClientMonSvr" ) );
-			UiTest.Click( view, "btnNew" );
-			UiTest.Until( () => UiTest.Boxes.Count == 2, "the error box" );
-			Assert.Equal( "Error: Group 'ops' already exists.", UiTest.Boxes[1] );
 		}
 	}
 }
