@@ -73,6 +73,8 @@ namespace LanriDor.AppMon.Stubs
 			foreach ( string part in parts )
 				XmlConvert.VerifyName(part);
 			XmlNode section = client.SelectSingleNode("resources/" + string.Join("/", parts));
+			if ( null != section )
+				section = PermittedByLicenses(client, section.CloneNode(true));
 			string body = null == section ? "" : section.InnerXml;
 			for ( int i = parts.Length - 1; i >= 0; i-- )
 				body = "<" + parts[i] + ">" + body + "</" + parts[i] + ">";

@@ -38,16 +38,22 @@ namespace LanriDor.AppMon.Stubs
 
 		private static bool IsInstalled(XmlElement client, XmlElement license)
 		{
-			string version = license.GetAttribute("version");
 			foreach ( XmlElement item in client.SelectNodes("resources/software/item[@value=" + Literal(license.GetAttribute("name")) + "]") )
 			{
-				XmlElement sub = (XmlElement)item.SelectSingleNode("subitem[@caption='Version']");
-				string installed = (null == sub) ? "" : sub.GetAttribute("value");
-				// "2003" matches "2003" and "2003.1"; no version matches any.
-				if ( "" == version || installed == version || installed.StartsWith(version + ".") )
+				if ( Covers(license, item) )
 					return true;
 			}
 			return false;
+		}
+
+		// Whether a licence covers a software item of its name: "2003" matches "2003" and "2003.1";
+		// no version matches any.
+		private static bool Covers(XmlElement license, XmlElement item)
+		{
+			string version = license.GetAttribute("version");
+			XmlElement sub = (XmlElement)item.SelectSingleNode("subitem[@caption='Version']");
+			string installed = (null == sub) ? "" : sub.GetAttribute("value");
+			return "" == version || installed == version || installed.StartsWith(version + ".");
 		}
 
 		private static bool IsPermitted(XmlElement client, XmlElement license)
@@ -66,6 +72,20 @@ namespace LanriDor.AppMon.Stubs
 					return true;
 			}
 			return false;
+		}
+
+		// Software items of a section copy that fall under a licence carry the client's permission for it.
+		private XmlNode PermittedByLicenses(XmlElement client, XmlNode section)
+		{
+			foreach ( XmlElement item in section.SelectNodes("descendant-or-self::software/item") )
+			{
+				foreach ( XmlElement license in Area("licenses").SelectNodes("software_info[@name=" + Literal(item.GetAttribute("value")) + "]") )
+				{
+					if ( Covers(license, item) )
+						item.SetAttribute("permitted", IsPermitted(client, license) ? "true" : "false");
+				}
+			}
+			return section;
 		}
 
 		private static string LicenseOpenTag(XmlElement license)
