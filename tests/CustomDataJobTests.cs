@@ -70,12 +70,14 @@ public class CustomDataJobTests
 	static Control Editor( Form dlg, string caption ) { return (Control)UiTest.Get<Hashtable>( dlg, "CustomDataList" )[caption]; }
 
 	[Fact]
-	public void AddChoiceField_SetValue_Apply_ShowsInClientListAndGrouping()
+	public void AddChoiceAndTextFields_SetValues_Apply_ShowsInClientListAndGrouping()
 	{
 		CAmConsoleView view = OpenMonitor();
 		OnCustomDataDlg( f =>
 		{
 			UiTest.Click( f, "btnAdd" );
+			UiTest.Click( f, "btnAdd" );
+			UiTest.Get<TextBox>( Editor( f, "Room" ), "txtValue" ).Text = "B-12";
 			ComboBox cbo = UiTest.Get<ComboBox>( Editor( f, "Site" ), "cboValue" );
 			cbo.SelectedIndex = cbo.Items.IndexOf( "Zeta" );
 			Apply( f );
@@ -105,8 +107,11 @@ public class CustomDataJobTests
 			UiTest.Click( e, "btnClose" );
 			return true;
 		} );
+		UiTest.Answer( a => { UiTest.Get<TextBox>( a, "txtCaption" ).Text = "Room"; UiTest.Click( a, "btnOK" ); return true; } );
 		UiTest.Click( view, "menuCustomData" );
 
+		Assert.Equal( "B-12", Custom( view, "PC-SALES01", "Room" ) );
+		Assert.Equal( "", Custom( view, "PC-NEW03", "Room" ) );
 		Assert.Equal( "Zeta|Alpha|Beta|Zeta", Custom( view, "PC-SALES01", "Site" ) );
 		Assert.Equal( "Sales|R&D|Sales|Support", Custom( view, "PC-SALES01", "Department" ) );
 		Assert.Equal( "Beta|Alpha|Beta|Zeta", Custom( view, "PC-NEW03", "Site" ) );
@@ -134,6 +139,39 @@ public class CustomDataJobTests
 		UiTest.Click( view, "menuCustomData" );
 
 		Assert.Equal( "Sales", Custom( view, "PC-SALES01", "Department" ) );
+		view.Close();
+	}
+
+	[Fact]
+	public void DeleteField_Apply_RemovesItFromEveryClient()
+	{
+		CAmConsoleView view = OpenMonitor();
+		OnCustomDataDlg( f =>
+		{
+			((ICustomCaptionType)Editor( f, "Owner" )).CustomChecked = true;
+			UiTest.Answer( DialogResult.Yes );
+			UiTest.Click( f, "btnDelete" );
+			Apply( f );
+		} );
+		UiTest.Click( view, "menuCustomData" );
+
+		XmlDocument clients = Call( view, "ClientMonSvr", "get_client_list", "" );
+		Assert.Equal( 5, clients.SelectNodes( "//client[custom-data/custom/@caption='Department']" ).Count );
+		Assert.Empty( clients.SelectNodes( "//custom[@caption='Owner']" ).Cast<XmlNode>() );
+		view.Close();
+	}
+
+	[Fact]
+	public void AddEmptyCaption_IsRefused()
+	{
+		CAmConsoleView view = OpenMonitor();
+		int fields = 0;
+		OnCustomDataDlg( f => { UiTest.Click( f, "btnAdd" ); fields = UiTest.Get<Hashtable>( f, "CustomDataList" ).Count; } );
+		UiTest.Answer( a => { UiTest.Get<TextBox>( a, "txtCaption" ).Text = " "; UiTest.Click( a, "btnOK" ); return true; } );
+		UiTest.Click( view, "menuCustomData" );
+
+		Assert.Contains( "Please input caption.", string.Join( "|", UiTest.Boxes ) );
+		Assert.Equal( 2, fields );
 		view.Close();
 	}
 
