@@ -65,10 +65,7 @@ namespace LanriDor.AppMon.Stubs
 			Store.AppendChild(Store.CreateElement("store"));
 
 			string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AmServerSeed");
-			if ( !Directory.Exists(dir) )
-				return;
-
-			string[] files = Directory.GetFiles(dir, "*.xml");
+			string[] files = Directory.Exists(dir) ? Directory.GetFiles(dir, "*.xml") : new string[0];
 			Array.Sort(files);
 
 			XmlReaderSettings settings = new XmlReaderSettings();
@@ -83,7 +80,7 @@ namespace LanriDor.AppMon.Stubs
 					seed.Load(reader);
 				Store.DocumentElement.AppendChild(Store.ImportNode(seed.DocumentElement, true));
 			}
-			// seeded schedules run without waiting for a schedule call
+			// schedules run from the start, seeded ones included
 			StartScheduler();
 		}
 

@@ -40,7 +40,6 @@ namespace LanriDor.AppMon.Stubs
 		[ServiceFunction("ClientMonSvr", "enum_job")]
 		private string EnumJob(XmlDocument parameters)
 		{
-			StartScheduler();
 			XmlElement job = Job(RequiredParam(parameters, "jobname"), false);
 			if ( null == job )
 				return ReplyInside("enum_job", "");
@@ -53,7 +52,6 @@ namespace LanriDor.AppMon.Stubs
 		[ServiceFunction("ClientMonSvr", "create_job")]
 		private string CreateJob(XmlDocument parameters)
 		{
-			StartScheduler();
 			XmlElement job = Job(RequiredParam(parameters, "jobname"), true);
 			if ( "busy" == job.GetAttribute("status") )
 				throw new CAmServerException("The job is already running.");

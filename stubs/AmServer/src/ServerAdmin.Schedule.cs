@@ -1,6 +1,6 @@
 // Stand-in for the monitoring server, service ServerAdmin, schedules: get_schedule / set_schedule
 // read and replace a task (CSchedTask XML) in the store's <schedules> (seeded by
-// AmServerSeed\schedules.xml). A timer, started by the first schedule or job call, checks every
+// AmServerSeed\schedules.xml). A timer, started with the stand-in, checks every
 // task with CSchedTask.CheckAlarm and, once in a matching minute, runs the task's function
 // (e.g. ClientMonSvr create_job) with the task's parameters.
 using System;
@@ -24,7 +24,6 @@ namespace LanriDor.AppMon.Stubs
 		[ServiceFunction("ServerAdmin", "get_schedule")]
 		private string GetSchedule(XmlDocument parameters)
 		{
-			StartScheduler();
 			XmlNode task = Area("schedules").SelectSingleNode("task[@name=" + Literal(RequiredParam(parameters, "taskname")) + "]");
 			return ReplyInside("get_schedule", null == task ? "" : task.OuterXml);
 		}
@@ -32,7 +31,6 @@ namespace LanriDor.AppMon.Stubs
 		[ServiceFunction("ServerAdmin", "set_schedule")]
 		private string SetSchedule(XmlDocument parameters)
 		{
-			StartScheduler();
 			XmlElement task = (XmlElement)parameters.SelectSingleNode("/parameters/param[@name='task']/task");
 			if ( null == task || !new CSchedTask().FromXml(task) )
 				throw new CAmServerException("The task is missing or not valid.");
@@ -46,8 +44,7 @@ namespace LanriDor.AppMon.Stubs
 
 		private void StartScheduler()
 		{
-			if ( null == scheduleTimer )
-				scheduleTimer = new Timer(new TimerCallback(CheckSchedules), null, 0, ScheduleCheckMilliseconds);
+			scheduleTimer = new Timer(new TimerCallback(CheckSchedules), null, 0, ScheduleCheckMilliseconds);
 		}
 
 		private void CheckSchedules(object state)
