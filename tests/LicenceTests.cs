@@ -18,11 +18,18 @@ public class LicenceTests
 			UiTest.Answer( f =>
 			{
 				if ( !Ready( f ) ) return false;
-				f.BeginInvoke( (MethodInvoker)delegate { try { steps( f ); } catch ( Exception e ) { error = e; } f.Close(); } );
+				f.BeginInvoke( (MethodInvoker)delegate { try { steps( f ); } catch ( Exception e ) { error = e; } UiTest.Click( f, "btnClose" ); } );
 				return true;
 			} );
 			UiTest.Click( view, "menuLicenseControl" );
 			if ( null != error ) ExceptionDispatchInfo.Capture( error ).Throw();
+			// Close gives the view back: it is enabled and its tree shows a client's category again.
+			TreeView tree = UiTest.Get<TreeView>( view, "tvClients" );
+			Assert.True( view.Enabled && tree.Enabled );
+			ListView details = UiTest.Get<ListView>( view, "lvDetails" );
+			UiTest.Until( () => tree.Nodes.Count > 0 && tree.Nodes[0].Nodes.Count > 0, "the client tree" );
+			tree.SelectedNode = tree.Nodes[0].Nodes[0].Nodes[0];
+			UiTest.Until( () => details.Tag == tree.SelectedNode.Tag && details.Items.Count > 0, "the tree's answer" );
 		}
 	}
 

@@ -97,6 +97,23 @@ public class ReportsTests
 	}
 
 	[Fact]
+	public void RepeatedColumnNameKeepsEveryChoice()
+	{
+		CAmConsoleView View = UiTest.Open("Reports");
+		UiTest.Until(() => UiTest.Get<TreeView>(View, "tvCriteria").Nodes.Count == 1, "categories");
+		ComboBox Order = UiTest.Get<ComboBox>(View, "cboOrder");
+		// CPU (under Motherboard) and Software both have a "Name" column; Computer comes after them.
+		Assert.Contains("Intel Pentium 4 2.80GHz", Generate(View, 0, null, "Motherboard", "Software", "Computer"));
+		Assert.Equal("Machine Name", Order.Items[0]);
+		// Computer's columns, the last category ticked, close each list.
+		foreach(string List in new string[] { "cboSummary", "cboOrder", "cboFilter" })
+			Assert.EndsWith("Memory", UiTest.Get<ComboBox>(View, List).Items.Cast<string>().Last());
+		Assert.Contains("PC-LAB05", Generate(View, 3, null, "Motherboard", "Software", "Computer"));
+		Assert.Equal("Machine Name,State,Last Update", string.Join(",", Order.Items.Cast<string>()));
+		View.Close();
+	}
+
+	[Fact]
 	public void DetailGroupsTakeOnlyTheirOwnTables()
 	{
 		string Dir = Path.Combine(Path.GetTempPath(), "detail" + Guid.NewGuid().ToString("N"));

@@ -332,11 +332,9 @@ namespace LanriDor.AppMon.AmAdminConsole
 				view.cboOrder.Items.Add("State");
 				view.cboOrder.Items.Add("Last Update");
 
-				// Hashtable.Add throws if a category column already uses one of these names, and
-				// the catch then skips the rest of the setup.
-				columnList.Add("Machine Name", "Machine Name");
-				columnList.Add("State", "State");
-				columnList.Add("Last Update", "Last Update");
+				columnList["Machine Name"] = "Machine Name";
+				columnList["State"] = "State";
+				columnList["Last Update"] = "Last Update";
 
 				view.cboFilter.Items.Insert(0, "Machine Name");
 				view.cboFilter.Items.Add("Last Update");
@@ -380,7 +378,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 				    view.cboFilter.Items.Add("Machine Name");
 				}
 
-				columnList.Add("Machine Name", "Machine Name");
+				columnList["Machine Name"] = "Machine Name";
 
 			    if (view.cboSummary.Items.Count > 0)
 			        view.cboSummary.SelectedIndex = 0;
@@ -398,7 +396,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 		/// <summary>
 		/// Walks the tree depth-first. Children of Custom Data are always visited and their columns
 		/// are always filterable, but they join summary and order only when checked. Other nodes
-		/// and their subtrees count only when checked. A column name seen twice throws in Add.
+		/// and their subtrees count only when checked. A column name seen twice keeps its last column.
 		/// </summary>
 		private void CreateCondition(Hashtable columnList, TreeNode root)
 		{
@@ -417,7 +415,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 							view.cboOrder.Items.Add(column.ColumnName);
 						}
 
-						columnList.Add(column.ColumnName, column);
+						columnList[column.ColumnName] = column;
 					}
 
 					CreateCondition(columnList, node);
@@ -432,7 +430,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 						// Filter entries outside Custom Data carry a CID prefix, e.g. "5:Name".
 						view.cboFilter.Items.Add(categories.CID + ":" + column.ColumnName);
 
-						columnList.Add(column.ColumnName, column);
+						columnList[column.ColumnName] = column;
 					}
 
 					CreateCondition(columnList, node);

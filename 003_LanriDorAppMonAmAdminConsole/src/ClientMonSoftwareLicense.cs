@@ -686,7 +686,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 
 		private void btnClose_Click(object sender, System.EventArgs e)
 		{
-			this.Dispose();
+			this.Close();
 		}
 		/// <summary>
 		/// Resets every button, then disables them by rule. An empty list leaves only Add and
