@@ -3,6 +3,8 @@
 // terminate_client and set_category_monitored from the store's <clients> and <categories> (seeded by
 // AmServerSeed\clients.xml and categories.xml). Accepting or terminating changes a client's
 // changed-state; set_category_monitored keeps the categories' monitored flags; refresh keeps the store.
+// get_client_record and get_client_resources answer the Generate Report dialog (CExportClientInfo)
+// for the client its machine-name names.
 using System;
 using System.Xml;
 
@@ -15,6 +17,17 @@ namespace LanriDor.AppMon.Stubs
 			XmlElement client = (XmlElement)Area("clients").SelectSingleNode("client[@postal-code=" + Literal(postalCode) + "]");
 			if ( null == client )
 				throw new CAmServerException(string.Format("Client '{0}' does not exist.", postalCode));
+			return client;
+		}
+
+		// The client the request's machine-name names. No such client ends in the query's error
+		// (QueryError), not in a reply.
+		private XmlElement NamedClient(XmlDocument parameters)
+		{
+			string name = RequiredParam(parameters, "machine-name");
+			XmlElement client = (XmlElement)Area("clients").SelectSingleNode("client[@machine-name=" + Literal(name) + "]");
+			if ( null == client )
+				throw new ArgumentException(string.Format("No client is named '{0}'.", name));
 			return client;
 		}
 
@@ -40,6 +53,24 @@ namespace LanriDor.AppMon.Stubs
 			foreach ( XmlNode resources in clients.SelectNodes("client/resources") )
 				resources.ParentNode.RemoveChild(resources);
 			return Reply("get_client_list", "<clients>" + clients.InnerXml + "</clients>");
+		}
+
+		[ServiceFunction("ClientMonSvr", "get_client_record")]
+		string GetClientRecord(XmlDocument parameters)
+		{
+			XmlElement client = (XmlElement)NamedClient(parameters).CloneNode(true);
+			XmlNode resources = client.SelectSingleNode("resources");
+			if ( null != resources )
+				client.RemoveChild(resources);
+			return Reply("get_client_record", client.OuterXml);
+		}
+
+		// Every section of the client's resources, as the agent's /details holds them.
+		[ServiceFunction("ClientMonSvr", "get_client_resources")]
+		string GetClientResources(XmlDocument parameters)
+		{
+			XmlNode resources = NamedClient(parameters).SelectSingleNode("resources");
+			return Reply("get_client_resources", null == resources ? "" : resources.InnerXml);
 		}
 
 		[ServiceFunction("ClientMonSvr", "get_category_detail")]
