@@ -34,7 +34,7 @@ public class ServiceControllerTests
 	[Fact]
 	public void RestartStopsWaitsAndStarts()
 	{
-		// The delay is read from the switch itself, so it is always the default 10 seconds.
+		// With no delay after the switch, the pause is the default 10 seconds.
 		Stopwatch watch = Stopwatch.StartNew();
 		Assert.Equal( "stop svcA;start svcA;", Run( "/restart svcA" ) );
 		Assert.True( watch.Elapsed.TotalSeconds >= 9 );

@@ -25,15 +25,18 @@ namespace ServiceController
 					// With no service names after the switch, nothing happens.
 					if (arrArgs.Length > 2)
 					{
+						// An optional number of seconds to pause may follow the switch.
 						int sleepsecs = 10;
+						int first = 2;
 						try
 						{
-							sleepsecs = Convert.ToInt32(arrArgs[1]);
+							sleepsecs = Convert.ToInt32(arrArgs[2]);
+							first = 3;
 						}
 						catch
 						{}
 
-						for (int i = 2; i < arrArgs.Length; i++)
+						for (int i = first; i < arrArgs.Length; i++)
 						{
 							StopService(arrArgs[i]);
 							// Stop only sends the request and does not wait for the service to
@@ -64,8 +67,11 @@ namespace ServiceController
 				svc.ServiceName = svcName;
 				svc.Start();
 			}
-			catch
-			{}
+			catch (Exception e)
+			{
+				Console.Error.WriteLine("start {0}: {1}", svcName, e.Message);
+				Environment.ExitCode = 1;
+			}
 		}
 
 		private static void StopService(string svcName)
@@ -76,8 +82,11 @@ namespace ServiceController
 				svc.ServiceName = svcName;
 				svc.Stop();
 			}
-			catch
-			{}
+			catch (Exception e)
+			{
+				Console.Error.WriteLine("stop {0}: {1}", svcName, e.Message);
+				Environment.ExitCode = 1;
+			}
 		}
 
 	}
