@@ -4,8 +4,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml;
 using LanriDor.AppMon;
 using Xunit;
@@ -135,6 +137,24 @@ public class ExcelExporterTests
 		Dictionary<string, string> Cells = Export("ExcelLastUpdateReport", "ALL_Computer", Set, "LastUpdate");
 		Assert.Equal("LastUpdate 3,0 ID Computer State Last Update", Read(Cells, "LastUpdate", "B13 B13+ B14 C14 D14 E14"));
 		Assert.Equal("2 PC02 Off 2024/01/03", Read(Cells, "LastUpdate", "B16 C16 D16 E16"));
+	}
+
+	[Fact]
+	public void ExportGivesBackTheThreadCulture()
+	{
+		CultureInfo Before = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-FR");
+		try
+		{
+			DataSet Set = new DataSet();
+			Add(Set, "Summary", "5:CPU:Name,Count", "Intel,1");
+			Export("ExcelAllReport", "ALL_Computer", Set, "Summary");
+			Assert.Equal("fr-FR", Thread.CurrentThread.CurrentCulture.Name);
+		}
+		finally
+		{
+			Thread.CurrentThread.CurrentCulture = Before;
+		}
 	}
 
 	[Fact]

@@ -6,6 +6,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using LanriDor.AppMon;
 using LanriDor.AppMon.AmAdminConsole;
 using Xunit;
 
@@ -111,6 +112,33 @@ public class ReportsTests
 		Assert.Contains("PC-LAB05", Generate(View, 3, null, "Motherboard", "Software", "Computer"));
 		Assert.Equal("Machine Name,State,Last Update", string.Join(",", Order.Items.Cast<string>()));
 		View.Close();
+	}
+
+	[Fact]
+	public void CsvCellsWithCommasOrQuotesKeepTheirColumns()
+	{
+		string Dir = Path.Combine(Path.GetTempPath(), "csv" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(Dir);
+		IExporterFactory Factory = (IExporterFactory)Activator.CreateInstanceFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CSVExporter.dll"), "LanriDor.AppMon.Report.Exporter.CReportExporterFactory").Unwrap();
+		Hashtable Detail = new Hashtable();
+		Detail["computer"] = "PC01";
+		Detail["date"] = "2024/01/02";
+		Detail["detail:description"] = "<desdata name=\"description\">weekly, \"full\"</desdata>";
+		string[] Kinds = { "CompareReport", "DID|ColumnHeader|BeforeData|NowData", "1|Name|Reader, 7.0|Reader \"8\"", "1,Name,\"Reader, 7.0\",\"Reader \"\"8\"\"\"",
+			"SingleComReport", "tb_ItemCategory_1.DisplayName|tb_ItemCategory.DisplayName|Parent_CID|CID|DID|ColumnHeader|Data", "Software|Software|1|2|1|Name|Reader, 7.0", "Software,Software,1,2,1,Name,\"Reader, 7.0\"" };
+		for(int i = 0; i < Kinds.Length; i += 4)
+		{
+			DataSet Set = new DataSet("Reports");
+			DataTable T = Set.Tables.Add("Software");
+			foreach(string C in Kinds[i + 1].Split('|')) T.Columns.Add(C);
+			T.Rows.Add(Kinds[i + 2].Split('|'));
+			Set.WriteXml(Path.Combine(Dir, "data.xml"), XmlWriteMode.WriteSchema);
+			Assert.True(Factory.CreateInstance(Kinds[i]).ExportReport(Path.Combine(Dir, "data.xml"), Path.Combine(Dir, Kinds[i]), Detail));
+			string[] Lines = File.ReadAllLines(Path.Combine(Dir, Kinds[i], "Software.CSV"));
+			Assert.Contains(Lines, L => L.EndsWith(",Description,\"weekly, \"\"full\"\"\""));
+			Assert.Equal(Kinds[i + 3], Lines.Last());
+		}
+		Directory.Delete(Dir, true);
 	}
 
 	[Fact]

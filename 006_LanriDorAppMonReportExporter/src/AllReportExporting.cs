@@ -93,17 +93,17 @@ namespace LanriDor.AppMon.Report.Exporter
 			Header[0] = "Name";
 			Header[columnCount-2] ="Caption";
 			Header[columnCount-1] ="Value";
-			InfoColumn = string.Format(RowPattern, Header);
+			InfoColumn = FormatRow(Header);
 
 			//File Header
 			Header[0] = "Report Information";
 			Header[columnCount-2] ="Computer";
 			Header[columnCount-1] = FileDetail["computer"].ToString();
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 			
 			Header[columnCount-2] ="Date";
 			Header[columnCount-1] = FileDetail["date"].ToString();
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 
 			Header[columnCount-2] ="Status";
 			if(FileDetail["detail:status"] != null)
@@ -115,7 +115,7 @@ namespace LanriDor.AppMon.Report.Exporter
 			{
 				Header[columnCount-1] = "-";
 			}
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 
 			Header[columnCount-2] ="Type";
 			if(FileDetail["detail:type"] != null)
@@ -126,7 +126,7 @@ namespace LanriDor.AppMon.Report.Exporter
 			{
 				Header[columnCount-1] = "-";
 			}
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 
 			Header[columnCount-2] ="Order by";
 			if(FileDetail["detail:order"] != null)
@@ -137,7 +137,7 @@ namespace LanriDor.AppMon.Report.Exporter
 			{
 				Header[columnCount-1] = "-";
 			}
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 
 			Header[columnCount-2] ="Summary by";
 			if(FileDetail["detail:summary"] != null)
@@ -148,7 +148,7 @@ namespace LanriDor.AppMon.Report.Exporter
 			{
 				Header[columnCount-1] = "-";
 			}
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 
 			string Description = "";
 			if(FileDetail["detail:description"] != null)
@@ -219,11 +219,11 @@ namespace LanriDor.AppMon.Report.Exporter
 			}
 			Header[columnCount-2] = "Filter by";
 			Header[columnCount-1] = Filterby;
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 
 			Header[columnCount-2] = "Description";
 			Header[columnCount-1] = ValueDescription;
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 		}
 
 		protected override void Body(DataTable Table)
@@ -259,7 +259,7 @@ namespace LanriDor.AppMon.Report.Exporter
 					string ColumnName = Table.Columns[i].ColumnName;
 					Header[i] = ColumnName;
 				}
-				DataColumn = string.Format(RowPattern,Header);
+				DataColumn = FormatRow(Header);
 
 				XmlDocument ds = new XmlDocument();
 				ds.XmlResolver = null;
@@ -292,10 +292,13 @@ namespace LanriDor.AppMon.Report.Exporter
 						catch{}
 						Data[i] = ColumnData;
 					}
-					ReportData.Add(string.Format(RowPattern,Data));
+					ReportData.Add(FormatRow(Data));
 				}
 			}
-			catch{}
+			catch
+			{
+				throw;
+			}
 		}
 		/// <summary>
 		/// Same as the summary body, except that "CountName" is skipped. This keeps the cell count
@@ -332,7 +335,7 @@ namespace LanriDor.AppMon.Report.Exporter
 						Header[target++] = ColumnName;
 					}
 				}
-				DataColumn = string.Format(RowPattern,Header);
+				DataColumn = FormatRow(Header);
 
 
 				/*********************************
@@ -372,10 +375,13 @@ namespace LanriDor.AppMon.Report.Exporter
 							Data[count++] = ColumnData;
 						}
 					}
-					ReportData.Add(string.Format(RowPattern,Data));
+					ReportData.Add(FormatRow(Data));
 				}
 			}
-			catch{ }
+			catch
+			{
+				throw;
+			}
 		}
 	}
 }

@@ -27,6 +27,24 @@ namespace LanriDor.AppMon.Report.Exporter
 		protected ArrayList ReportInfo;
 
 		/// <summary>
+		/// Formats one line with RowPattern. A cell holding a comma, a quote or a line break is
+		/// quoted, with its quotes doubled, so it stays in its own column.
+		/// </summary>
+		protected string FormatRow(params string[] Cells)
+		{
+			string[] Quoted = new string[Cells.Length];
+			for(int i=0;i<Cells.Length;i++)
+			{
+				Quoted[i] = Cells[i];
+				if(Cells[i] != null && Cells[i].IndexOfAny(new char[]{',','"','\r','\n'}) >= 0)
+				{
+					Quoted[i] = "\"" + Cells[i].Replace("\"","\"\"") + "\"";
+				}
+			}
+			return string.Format(RowPattern,Quoted);
+		}
+
+		/// <summary>
 		/// Header and Body must fill InfoColumn, ReportInfo, DataColumn and ReportData before
 		/// WriteCSV reads them, once per table.
 		/// </summary>
@@ -87,8 +105,9 @@ namespace LanriDor.AppMon.Report.Exporter
 		}
 
 		/// <summary>
-		/// Writes one file per table in the saved report. Only the last table's result is returned.
-		/// If the report cannot be read, nothing is written and the result is false.
+		/// Writes one file per table in the saved report. A table that cannot be built or written is
+		/// named in the exception raised after the others are written. If the report cannot be
+		/// read, nothing is written and the result is false.
 		/// </summary>
 		public bool CreateCSV()
 		{
@@ -120,15 +139,19 @@ namespace LanriDor.AppMon.Report.Exporter
 								FileName = FileName.Trim();
 							}
 						}
-						// Header runs before Body because Body formats its rows with the
-						// RowPattern that Header sets.
-						Header(Table);
-						Body(Table);
 						try
 						{
+							// Header runs before Body because Body formats its rows with the
+							// RowPattern that Header sets.
+							Header(Table);
+							Body(Table);
 							OperateStatus = WriteCSV(FileName);
 						}
 						catch
+						{
+							OperateStatus = false;
+						}
+						if(!OperateStatus)
 						{
 							// Failures are collected so the remaining tables are still exported,
 							// then raised together after the loop.

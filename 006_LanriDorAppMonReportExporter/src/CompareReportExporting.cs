@@ -61,13 +61,13 @@ namespace LanriDor.AppMon.Report.Exporter
 			Header[0] = "Name";
 			Header[2] ="Caption";
 			Header[3] ="Value";
-			InfoColumn = string.Format(RowPattern, Header);
+			InfoColumn = FormatRow(Header);
 
 			//File Header
 			Header[0] = "Report Information";
 			Header[2] ="Computer";
 			Header[3] = FileDetail["computer"].ToString();
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 			
 
 			Header[2] ="Description";
@@ -91,14 +91,14 @@ namespace LanriDor.AppMon.Report.Exporter
 				}
 			}
 			Header[3] = ValueDescription;
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 		}
 
 		protected override void Body(DataTable Table)
 		{
 			// The data heading is set before the null check, so a file still gets its heading when
 			// there is no table.
-			DataColumn = string.Format(RowPattern,"ID","Caption","Before","Now");
+			DataColumn = FormatRow("ID","Caption","Before","Now");
 
 			if(null == Table)
 				return;
@@ -135,7 +135,7 @@ namespace LanriDor.AppMon.Report.Exporter
 						Data[3] = "";
 					}
 
-					ReportData.Add(string.Format(RowPattern,Data));
+					ReportData.Add(FormatRow(Data));
 				}
 			}
 			catch{}

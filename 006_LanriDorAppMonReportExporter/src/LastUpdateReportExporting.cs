@@ -60,17 +60,17 @@ namespace LanriDor.AppMon.Report.Exporter
 			Header[0] = "Name";
 			Header[2] ="Caption";
 			Header[3] ="Value";
-			InfoColumn = string.Format(RowPattern, Header);
+			InfoColumn = FormatRow(Header);
 
 			//File Header
 			Header[0] = "Report Information";
 			Header[2] ="Computer";
 			Header[3] = FileDetail["computer"].ToString();
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 			
 			Header[2] ="Date";
 			Header[3] = FileDetail["date"].ToString();
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 
 			Header[2] ="Status";
 			if(FileDetail["detail:status"] != null)
@@ -83,7 +83,7 @@ namespace LanriDor.AppMon.Report.Exporter
 			{
 				Header[3] = "-";
 			}
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 
 			Header[2] ="Type";
 			if(FileDetail["detail:type"] != null)
@@ -94,7 +94,7 @@ namespace LanriDor.AppMon.Report.Exporter
 			{
 				Header[3] = "-";
 			}
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 
 			Header[2] ="Order by";
 			if(FileDetail["detail:order"] != null)
@@ -105,7 +105,7 @@ namespace LanriDor.AppMon.Report.Exporter
 			{
 				Header[3] = "-";
 			}
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 
 			Header[2] ="Summary by";
 			if(FileDetail["detail:summary"] != null)
@@ -116,7 +116,7 @@ namespace LanriDor.AppMon.Report.Exporter
 			{
 				Header[3] = "-";
 			}
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 
 			string Description = "";
 			if(FileDetail["detail:description"] != null)
@@ -183,17 +183,17 @@ namespace LanriDor.AppMon.Report.Exporter
 			}
 			Header[2] = "Filter by";
 			Header[3] = Filterby;
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 
 			Header[2] = "Description";
 			Header[3] = ValueDescription;
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 		}
 
 		protected override void Body(DataTable Table)
 		{
 			// The heading is written even when the table is null.
-			DataColumn = string.Format(RowPattern,"Computer","AID","State","LastUpdate");
+			DataColumn = FormatRow("Computer","AID","State","LastUpdate");
 
             if (null == Table)
 				return;
@@ -214,7 +214,7 @@ namespace LanriDor.AppMon.Report.Exporter
 					Data[1] = row["AID"].ToString();
 					Data[2] = row["State"].ToString();
 					Data[3] = row["LastUpdate"].ToString();
-					ReportData.Add(string.Format(RowPattern,Data));
+					ReportData.Add(FormatRow(Data));
 				}
 			}
 			catch{ }

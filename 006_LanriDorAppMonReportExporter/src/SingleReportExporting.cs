@@ -62,17 +62,17 @@ namespace LanriDor.AppMon.Report.Exporter
 			Header[0] = "Name";
 			Header[5] ="Caption";
 			Header[6] ="Value";
-			InfoColumn = string.Format(RowPattern, Header);
+			InfoColumn = FormatRow(Header);
 
 			//File Header
 			Header[0] = "Report Information";
 			Header[5] ="Computer";
 			Header[6] = FileDetail["computer"].ToString();
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 			
 			Header[5] ="Date";
 			Header[6] = FileDetail["date"].ToString();
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 
 			Header[5] ="Description";
 			string Description = "";
@@ -95,14 +95,14 @@ namespace LanriDor.AppMon.Report.Exporter
 				}
 			}
 			Header[6] = ValueDescription;
-			ReportInfo.Add(string.Format(RowPattern,Header));
+			ReportInfo.Add(FormatRow(Header));
 		}
 
 		protected override void Body(DataTable Table)
 		{
 			// The first two headings are for the parent and child category display names, which
 			// come from two joined category tables.
-			DataColumn = string.Format(RowPattern,"ParentCategory","Category","PCID","CID","DID","ColumnHeader","Data");
+			DataColumn = FormatRow("ParentCategory","Category","PCID","CID","DID","ColumnHeader","Data");
 
 			if(null == Table)
 				return;
@@ -133,7 +133,7 @@ namespace LanriDor.AppMon.Report.Exporter
 						Data[6] = "";
 					}
 					
-					ReportData.Add(string.Format(RowPattern,Data));
+					ReportData.Add(FormatRow(Data));
 				}
 			}
 			catch{}

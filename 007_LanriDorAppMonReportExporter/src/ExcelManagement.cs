@@ -19,10 +19,9 @@ namespace LanriDor.AppMon.Report.Exporter
 		{
 			ExcelThread = Thread.CurrentThread ;
 			// The thread culture is forced to en-US before Excel is started. OriginalCulture is
-			// read after that assignment, so CloseExcel puts back en-US and not the culture the
-			// thread had before.
-			ExcelThread.CurrentCulture = new CultureInfo("en-US") ;
+			// read before that assignment, so CloseExcel puts back the culture the thread had.
 			OriginalCulture = ExcelThread.CurrentCulture ;
+			ExcelThread.CurrentCulture = new CultureInfo("en-US") ;
 		}
 
 		/// <summary>

@@ -215,9 +215,9 @@ namespace LanriDor.AppMon.Report.Exporter
 				SaveWorkbook(ExcelBook) ;
 				Success = true ;
 			}
-			catch
+			catch(Exception ex)
 			{
-
+				throw new Exception(String.Format("Error: {0}",ex.Message));
 			}
 			finally
 			{
