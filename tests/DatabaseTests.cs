@@ -105,6 +105,42 @@ public class DatabaseTests : IDisposable
 	}
 
 	[Fact]
+	public void LoadSQL_ReplaysToTheHighestVersion_SingleAndCurrencyReadAsDouble()
+	{
+		File.WriteAllText(UpdateFile, "V0:UPDATE tb_SQLVersion SET Version = 0\nV1:CREATE TABLE tb_N (S SINGLE, C CURRENCY)\n");
+		Open().LoadSQL(UpdateFile);
+		ASQLDatabase db = Open();
+		Assert.Equal(1, db.Version);
+		Hashtable Cols = (Hashtable)db.Table_ColumnLists["tb_N"];
+		Assert.Equal(3, db.GetDataInfo((Hashtable)Cols["S"])["DataTypeIndex"]);
+		Assert.Equal(3, db.GetDataInfo((Hashtable)Cols["C"])["DataTypeIndex"]);
+		Assert.True(db.AddNewColumn("tb_N", Column("A", 6)));
+
+		// A file holding only later versions is replayed too, and never lowers the stored one.
+		File.WriteAllText(UpdateFile, "V2:CREATE TABLE tb_Two (A INT)\n");
+		Open().LoadSQL(UpdateFile);
+		Assert.Equal(2, Open().Version);
+		Assert.Contains("tb_Two", Open().TableList.ToArray());
+	}
+
+	[Fact]
+	public void SaveSQL_RecreatesADroppedColumn_AndStoresNoVersionItCannotLog()
+	{
+		ASQLDatabase db = Open();
+		Assert.True(db.AddNewColumn("tb_SQLVersion", Column("Note", 0, "10")));
+		db.SaveSQL(Path.Combine(m_Dir, "missing", "update.data"));
+		Assert.Equal(0, Open().Version);
+
+		db = Open();
+		Assert.True(db.DeleteColumn("tb_SQLVersion", "Note"));
+		Assert.True(db.AddNewColumn("tb_SQLVersion", Column("Note", 2)));
+		db.SaveSQL(UpdateFile);
+		db = Open();
+		Assert.Equal(1, db.Version);
+		Assert.Equal(2, db.GetDataInfo((Hashtable)((Hashtable)db.Table_ColumnLists["tb_SQLVersion"])["Note"])["DataTypeIndex"]);
+	}
+
+	[Fact]
 	public void Staging_CancelsAndRefuses()
 	{
 		ASQLDatabase db = Open();

@@ -74,10 +74,14 @@ namespace ManageDatabase
                     }
                 }
 
+                // The version is stored only once its statements are in the file, so a replay can
+                // reproduce it; a file that cannot be written rolls the version back as above.
                 if (Successful)
                 {
-                    UpdateSQLVersion(Version);
-                    WriteFile(FilePath, Temp_List, true);
+                    if (WriteFile(FilePath, Temp_List, true))
+                        UpdateSQLVersion(Version);
+                    else
+                        Version--;
                 }
             }
         }
@@ -94,9 +98,15 @@ namespace ManageDatabase
                 Hashtable SQLGroups = GroupSQLVersion(Versions);
                 if (null != SQLGroups)
                 {
-                    // The upper bound is the group count, so this assumes version numbers run 1..n
-                    // without gaps.
-                    for (int i = SQLVersion; i <= SQLGroups.Count; i++)
+                    // The upper bound is the highest version in the file (not the group count, which
+                    // a V0 group or a file of later versions alone throws off); the stored version
+                    // is never lowered.
+                    int LastVersion = Version;
+                    foreach (int GroupVersion in SQLGroups.Keys)
+                        if (GroupVersion > LastVersion)
+                            LastVersion = GroupVersion;
+
+                    for (int i = SQLVersion; i <= LastVersion; i++)
                     {
                         ArrayList SQLList = (ArrayList)SQLGroups[i];
                         if (null != SQLList)
@@ -109,7 +119,7 @@ namespace ManageDatabase
                         }
                     }
                     // Runs even when a statement failed, so failures are printed but not retried.
-                    UpdateSQLVersion(SQLGroups.Count);
+                    UpdateSQLVersion(LastVersion);
                 }
             }
         }

@@ -57,8 +57,9 @@ namespace ManageDatabase
                 foreach (DataRow TableRow in Datas.Rows)
                     TableList.Add(TableRow["TABLE_NAME"].ToString());
             }
-            catch
+            catch (Exception Ex)
             {
+                Console.WriteLine(Ex.Message);
             }
             finally
             {
@@ -244,9 +245,8 @@ namespace ManageDatabase
         {
             try
             {
-                // OLE DB type codes are converted into AsDataType indexes. Codes not listed, such
-                // as single and currency, keep their raw code, which can clash with an index, e.g.
-                // 3 reads as DOUBLE.
+                // OLE DB type codes are converted into AsDataType indexes. Single and currency have
+                // no index of their own and read as DOUBLE. Codes not listed keep their raw code.
                 int DataType = Convert.ToInt32(ColumnData["DATA_TYPE"].ToString());
 
                 switch (DataType)
@@ -285,8 +285,8 @@ namespace ManageDatabase
                         break;
 
                     case 4: //SINGLE
-                        break;
                     case 6: //CURRENCY
+                        ColumnData["DATA_TYPE"] = (int)AsDataType.DOUBLE;
                         break;
                     default:
                         break;
@@ -713,11 +713,13 @@ namespace ManageDatabase
                         }
                         else if (SQLType == 2)
                         {                            
-                            //Alter Add column
-                            AlterTableSQL(SQLList, TableName, Column, Constraint, 0);
-
+                            // Drops come first, so a column dropped and added again in one session
+                            // is recreated.
                             //Alter drop column
                             AlterTableSQL(SQLList, TableName, Column_Delete, null, 1);
+
+                            //Alter Add column
+                            AlterTableSQL(SQLList, TableName, Column, Constraint, 0);
                         }
 
                         if(ExecSQL != "")

@@ -12,7 +12,7 @@ namespace System.Data.OleDb
     public class OleDbConnection
     {
         // OLE DB DATA_TYPE codes and DBCOLUMNFLAGS bits.
-        private const int DBTYPE_I4 = 3, DBTYPE_R8 = 5, DBTYPE_DATE = 7, DBTYPE_BOOL = 11, DBTYPE_WSTR = 130;
+        private const int DBTYPE_I4 = 3, DBTYPE_R4 = 4, DBTYPE_R8 = 5, DBTYPE_CY = 6, DBTYPE_DATE = 7, DBTYPE_BOOL = 11, DBTYPE_WSTR = 130;
         private const long MAYDEFER = 0x2, WRITEUNKNOWN = 0x8, ISFIXEDLENGTH = 0x10, ISNULLABLE = 0x20, MAYBENULL = 0x40, ISLONG = 0x80;
 
         private string m_ConnectionString = "";
@@ -144,6 +144,10 @@ namespace System.Data.OleDb
             }
             else if (Type.StartsWith("INT") || (Type.StartsWith("LONG") && !Type.StartsWith("LONGTEXT")))
                 DataType = DBTYPE_I4;
+            else if (Type.StartsWith("SINGLE"))
+                DataType = DBTYPE_R4;
+            else if (Type.StartsWith("CURRENCY") || Type.StartsWith("MONEY"))
+                DataType = DBTYPE_CY;
             else if (Type.StartsWith("DOUBLE") || Type.StartsWith("FLOAT") || Type.StartsWith("REAL"))
                 DataType = DBTYPE_R8;
             else if (Type.StartsWith("DATE") || Type.StartsWith("TIME"))
