@@ -20,20 +20,17 @@ namespace ManageDatabase
         public Boolean WriteFile(string FilePath, ArrayList Datas, Boolean Append)
         {
             Boolean Succeed = true;
+            FileStream FS = null;
 
             try
             {
-                FileStream FS;
-
                 if (Append)
                 {
                     FS = File.Open(FilePath, System.IO.FileMode.Append);
                 }
                 else
                 {
-                    // OpenWrite does not truncate, so shorter new content leaves the tail of the
-                    // old file in place.
-                    FS = File.OpenWrite(FilePath);
+                    FS = File.Create(FilePath);
                 }
 
                 System.IO.StreamWriter SW = new System.IO.StreamWriter(FS);
@@ -50,6 +47,11 @@ namespace ManageDatabase
             catch (Exception)
             {
                 Succeed = false;
+            }
+            finally
+            {
+                if (FS != null)
+                    FS.Close();
             }
 
             return Succeed;
