@@ -52,7 +52,7 @@ public class AgentTests : IClassFixture<AgentTests.Agent>
 
 	int OnThread(ThreadStart job)
 	{
-		// the module names the serving thread, which a thread allows once
+		// the agent program serves each letter on a thread of its own
 		Thread t = new Thread(job);
 		t.Start();
 		t.Join();
@@ -96,9 +96,10 @@ public class AgentTests : IClassFixture<AgentTests.Agent>
 	public void GetResourcesGivesTheMachinesSectionOrOnePart()
 	{
 		XmlElement r = Resources("/details/storage");
-		// disks in Index order, each joined to its CIM_PhysicalMedia serial
-		Assert.Equal("EXAMPLE HD80;EXAMPLE HD160 USB Device;", Values(r, "storage/disk_drives/item/@value"));
-		Assert.Equal("5QM2XYZ1;WD-0042;", Values(r, "storage/disk_drives/item/subitem[@caption='Serial No.']/@value"));
+		// disks in Index order, each joined to its CIM_PhysicalMedia serial; the card reader has no media
+		Assert.Equal("EXAMPLE HD80;EXAMPLE HD160 USB Device;EXAMPLE Card Reader USB Device;", Values(r, "storage/disk_drives/item/@value"));
+		Assert.Equal("5QM2XYZ1;WD-0042;;", Values(r, "storage/disk_drives/item/subitem[@caption='Serial No.']/@value"));
+		Assert.Equal("76316 MB;152625 MB;;", Values(r, "storage/disk_drives/item/subitem[@caption='Size']/@value"));
 		Assert.Equal("C:;E:;D:;", Values(r, "storage/partitions/item/@value"));
 		Assert.Null(r.SelectSingleNode("exception"));
 
@@ -132,6 +133,24 @@ public class AgentTests : IClassFixture<AgentTests.Agent>
 		XmlElement r = Resources("/details/processes");
 		XmlNode item = r.SelectSingleNode("processes/item[subitem[@caption='ID']/@value='" + me.Id + "']");
 		Assert.True(long.Parse(item.SelectSingleNode("subitem[@caption='CPU Time']/@value").Value) >= before);
+	}
+
+	[Fact]
+	public void ThreadsAndModulesWithoutAProcessAreWellFormed()
+	{
+		Assert.NotNull(Resources("/details/threads").SelectSingleNode("threads"));
+		Assert.NotNull(Resources("/details/modules").SelectSingleNode("modules"));
+	}
+
+	[Fact]
+	public void OneThreadServesTwoRequests()
+	{
+		Postman postman = new Postman();
+		byte[] letter = Encoding.UTF8.GetBytes("<letter><headline>RPC_Call</headline><details><function name='get_resources'><parameters><param name='path' value='/details/storage/disk_drives'/></parameters></function></details></letter>");
+		Exception error = null;
+		OnThread(delegate { try { agent.Module.ProcessPacket(letter, postman); agent.Module.ProcessPacket(letter, postman); } catch( Exception e ) { error = e; } });
+		Assert.Null(error);
+		Assert.Equal(2, postman.Letters.Split(new string[] { "<RPC_Return>" }, StringSplitOptions.None).Length - 1);
 	}
 
 	[Fact]

@@ -22,7 +22,7 @@ internal class CAmClientResource {
 	/// </summary>
 	private delegate string GetCResProc(Hashtable param, bool refresh);
 	/// <summary>
-	/// Maps a thread name to the error messages collected while that thread served one request.
+	/// Maps a thread id to the error messages collected while that thread served one request.
 	/// Every access locks SyncRoot, because QueryWMI appends to it from whichever thread calls it.
 	/// </summary>
 	private static Hashtable ExceptionTable = new Hashtable();
@@ -137,10 +137,9 @@ internal class CAmClientResource {
 			}
 
 			if( proc != null ) {
-				// The thread gets a fresh unique name so that errors QueryWMI records under
-				// Thread.CurrentThread.Name can be tied to this request.
-				string strThreadName = Guid.NewGuid().ToString();
-				Thread.CurrentThread.Name = strThreadName;
+				// Errors QueryWMI records under the thread's id are tied to this request, as a
+				// thread serves one request at a time (a thread's name can be set only once).
+				string strThreadName = Thread.CurrentThread.ManagedThreadId.ToString();
 
 				lock( ExceptionTable.SyncRoot ) {
 					// Clears any leftover entry under this name before the call, so only this
@@ -181,7 +180,7 @@ internal class CAmClientResource {
 	/// <summary>
 	/// Runs a WQL query on the local default namespace and returns one Hashtable per row. Each row
 	/// maps a property name to a string that is already XML-escaped and never null. On any failure
-	/// it returns an empty array and records the message under the current thread's name, so
+	/// it returns an empty array and records the message under the current thread's id, so
 	/// callers only need to check Length.
 	/// </summary>
 	public static Hashtable[] QueryWMI(string wql) {
@@ -281,7 +280,7 @@ internal class CAmClientResource {
 		}catch(Exception e) {
 			hashResult = new Hashtable[0];
 			lock( ExceptionTable.SyncRoot ) {
-				string strInternalErrorName = Thread.CurrentThread.Name;
+				string strInternalErrorName = Thread.CurrentThread.ManagedThreadId.ToString();
 				string strExc = (string)ExceptionTable[strInternalErrorName];
 				if( strExc == null ) {
 					strExc = "";
@@ -1241,8 +1240,10 @@ internal class CAmClientResource {
 		string priority, priority_level, cputime, starttime, state, wait_reason, id;
 		
 		try {
+			// The opening tag comes before the parse, so a missing or invalid id still gives a
+			// well-formed, empty list.
+			strResource += string.Format("<threads process='{0}'>", CorrectXmlString((string)param["processid"]));
 			int pid = int.Parse((string)param["processid"]);
-			strResource += string.Format("<threads process='{0}'>", pid);
 			
 			Process process = Process.GetProcessById(pid);
 			foreach(ProcessThread thread in process.Threads){
@@ -1296,8 +1297,8 @@ internal class CAmClientResource {
 		string modname, fullpath, size, product_version, file_version;
 		
 		try {
+			strResource += string.Format("<modules process='{0}'>", CorrectXmlString((string)param["processid"]));
 			int pid = int.Parse((string)param["processid"]);
-			strResource += string.Format("<modules process='{0}'>", pid);
 			Process process = Process.GetProcessById(pid);
 			foreach(ProcessModule pm in process.Modules){
 				try { modname = pm.ModuleName; } catch { modname = ""; }
@@ -1422,8 +1423,11 @@ internal class CAmClientResource {
 				// cpusn.dat is written by cpusn.exe, started in InitCache. If it is missing or is
 				// not valid XML, the CPU items and the CPU counts are left empty.
 				StreamReader f = new StreamReader(AppDomain.CurrentDomain.BaseDirectory + @"\cache\cpusn.dat");
-				xml.LoadXml(f.ReadToEnd());
-				f.Close();
+				try {
+					xml.LoadXml(f.ReadToEnd());
+				} finally {
+					f.Close();
+				}
 			}catch {
 				xml = null;
 			}
@@ -1828,11 +1832,17 @@ internal class CAmClientResource {
 				strResource += string.Format(
 					"<item caption='Name' value='{0}'>"
 					, tbl[i]["Caption"]);
-				long lSize = long.Parse((string)tbl[i]["Size"]);
-				strResource += string.Format(
-					"<subitem caption='Size' value='{0} MB' nvalue='{1}'/>"
-					, lSize / (1024 * 1024)
-					, lSize);
+				// A drive without media, such as an empty card reader, has an empty Size and gets
+				// an empty Size subitem, as partitions do.
+				try {
+					long lSize = long.Parse((string)tbl[i]["Size"]);
+					strResource += string.Format(
+						"<subitem caption='Size' value='{0} MB' nvalue='{1}'/>"
+						, lSize / (1024 * 1024)
+						, lSize);
+				} catch {
+					strResource += "<subitem caption='Size' value=''/>";
+				}
 				strResource += string.Format(
 					"<subitem caption='Interface' value='{0}'/>"
 					, tbl[i]["InterfaceType"]);
@@ -1988,8 +1998,11 @@ internal class CAmClientResource {
 			proc.WaitForExit();
 			StreamReader f = new StreamReader(AppDomain.CurrentDomain.BaseDirectory + @"cache\netinfo.dat");
 			XmlDocument netCache = new XmlDocument();
-			netCache.LoadXml(f.ReadToEnd());
-			f.Close();
+			try {
+				netCache.LoadXml(f.ReadToEnd());
+			} finally {
+				f.Close();
+			}
 
 			tbl = QueryWMI(
 				@"select * from Win32_NetworkAdapter");
