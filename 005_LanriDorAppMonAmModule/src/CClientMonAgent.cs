@@ -316,8 +316,14 @@ namespace LanriDor.AppMon.AmModule
 
 			// load xml underlying file system
 			XmlDocument xmlNetInfo = new XmlDocument();
-			xmlNetInfo.LoadXml(strmNetInfo.ReadToEnd());
-			strmNetInfo.Close();
+			try
+			{
+				xmlNetInfo.LoadXml(strmNetInfo.ReadToEnd());
+			}
+			finally
+			{
+				strmNetInfo.Close();
+			}
 
             // find mac address from ip. like "/adapters/adapter/address[@ip='203.0.113.1']"
             XmlNode nodeaddr = xmlNetInfo.SelectSingleNode(String.Format("/adapters/adapter/address[@ip='{0}']", ip));

@@ -31,13 +31,16 @@ namespace LanriDor.AppMon.AmModule {
 		/// </summary>
 		public static string Lookup(string key) {
 			// An empty table means either the first call or a table cleared by the idle timeout.
-			// Either way it is rebuilt before the read below.
-			if (StringTable.Count == 0) {
-				InitTable();
+			// Either way it is rebuilt before the read below. The lock keeps a caller from reading
+			// a table that another thread is still filling.
+			lock (StringTable.SyncRoot) {
+				if (StringTable.Count == 0) {
+					InitTable();
+				}
+				// We will reset the timer any time this lookup table is accessed.
+				StringTableTimer.Change(36000000, Timeout.Infinite);
+				return (string)StringTable[key];
 			}
-			// We will reset the timer any time this lookup table is accessed.
-			StringTableTimer.Change(36000000, Timeout.Infinite);
-            return (string)StringTable[key];
 		}
 		/// <summary>
 		/// Runs on a thread-pool thread when the idle period ends. It takes the same SyncRoot lock
