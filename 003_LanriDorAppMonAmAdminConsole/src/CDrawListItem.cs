@@ -132,9 +132,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 			SendMessage((int)List.Handle, LVM_SETCOLUMNORDERARRAY, 3, ref colOrder[0]); 
 			List.Columns[0].Width = -2;
 			List.Columns[1].Width = -2;
-			// Width -1 sizes this column to its content only, which is empty, so the column stays
-			// narrow.
-			List.Columns[2].Width = -1;
+			// Width 0 keeps the row-number column hidden.
+			List.Columns[2].Width = 0;
 			List.Invalidate();
             
 
