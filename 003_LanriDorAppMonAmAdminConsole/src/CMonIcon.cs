@@ -239,7 +239,7 @@ namespace LanriDor.AppMon.AmAdminConsole
                     {
                         // Removes the 16 pixel image that was just added, so the two lists keep
                         // the same count and indices.
-                        Icon16.Images.Remove(Icon16.Images[idx]);
+                        Icon16.Images.RemoveAt(idx);
                         throw e2;
                     }
                     IdxTable[key] = idx;
@@ -332,16 +332,27 @@ namespace LanriDor.AppMon.AmAdminConsole
             // the base pixels.
             g.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceOver;
             g.DrawImage(over16, new Rectangle(0,0,16,16),0,0,16,16,GraphicsUnit.Pixel, ia);
+            g.Dispose();
 
             Bitmap img32 = (Bitmap)base32.Clone(); ;
             g = Graphics.FromImage(img32);
             g.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceOver;
             g.DrawImage(over32, new Rectangle(0, 0, 32,32), 0, 0,32,32,GraphicsUnit.Pixel, ia);
+            g.Dispose();
 
             // The overlay is recorded under its base file, so stacking another overlay on it
             // starts from the plain base image.
             ImgFileTable[key] = ImgFile(baseKey);
-            return AddImage(key,img16,img32);
+            int idx = AddImage(key,img16,img32);
+            // AddImage copies the images into the lists, so every bitmap here can go.
+            img16.Dispose();
+            img32.Dispose();
+            base16.Dispose();
+            base32.Dispose();
+            over16.Dispose();
+            over32.Dispose();
+            ia.Dispose();
+            return idx;
         }
     }
 }
