@@ -442,7 +442,10 @@ namespace LanriDor.AppMon.AmAdminConsole
 
 			this.TextLabelSmall = "Processing...";
 			if(!QueryEngine.CallServiceFunction( this, Server, Port, Service, "delete_group", data, null, true ))
+			{
 				CMsgBox.Error( this, "Permission denied.");
+				this.TextLabelSmall = "";
+			}
 		}
 
 		private void lvDetails_ColumnClick(object sender, System.Windows.Forms.ColumnClickEventArgs e)

@@ -209,8 +209,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 			if ( false == QueryEngine.CallServiceFunction(this, Server, Port, Service, "get_users", "", null, true) )
 			{
 				CMsgBox.Error(this, "Permission denied.");
-				// Both outcomes show the same status text.
-				TextLabelSmall = "Querying...";
+				// No reply will come to clear the status, so it is cleared here.
+				TextLabelSmall = "";
 			}
 			else
 				TextLabelSmall = "Querying...";
@@ -461,6 +461,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 			if ( false == QueryEngine.CallServiceFunction(this, Server, Port, Service, "delete_user", args, null, true) )
 			{
 				CMsgBox.Error(this, "Permission denied.");
+				TextLabelSmall = "";
 				return;
 			}
 		}
