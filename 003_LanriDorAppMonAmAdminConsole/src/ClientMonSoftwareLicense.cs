@@ -452,7 +452,9 @@ namespace LanriDor.AppMon.AmAdminConsole
 				if (bSuccess)
 				{
 					CMsgBox.Inform(this, xmlMessage);
+					// The reload's reply clears the outstanding flag.
 					GetSoftwareLicense();
+					return;
 				}
 				else
 				{
@@ -597,9 +599,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 
 		private void DrawClients()
 		{
-			// With no software rows, this returns before clearing, so the client list keeps
-			// whatever it showed before.
-			if(this.lstSoftwares.Items.Count <= 0){return;}
+			// With no software rows, the client list is only emptied.
+			if(this.lstSoftwares.Items.Count <= 0){lstClients.Items.Clear(); return;}
 			this.SuspendLayout();
 			lstClients.Items.Clear();
 			ListViewItem item = null;
