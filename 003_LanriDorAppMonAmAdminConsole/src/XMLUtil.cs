@@ -64,8 +64,8 @@ namespace LanriDor.AppMon.AmAdminConsole
         /// <param name="htmlfile"> html을 만드는 파일경로 </param>
         public static void XMLToHtmlFile(string xslfile, string xmlfile, string htmlfile)
         {
-            // Any load or transform failure is only written to the console; the caller gets no
-            // exception and htmlfile may be missing or partial.
+            // Any load or transform failure is written to the console and passed on to the
+            // caller.
             try
             {
                 XslTransform xslTrans = new XslTransform();
@@ -74,18 +74,25 @@ namespace LanriDor.AppMon.AmAdminConsole
                 XPathDocument doc = new XPathDocument(xmlfile);   //xml 파일의 경로
 
                 XmlWriter writer = new XmlTextWriter(htmlfile, System.Text.Encoding.UTF8);
-                // If Transform throws, writer is never closed and the output file stays open until
-                // collected.
-                xslTrans.Transform(doc, null, writer, null);
-                writer.Close();
+                // The writer is closed even when Transform throws, so the output file is released.
+                try
+                {
+                    xslTrans.Transform(doc, null, writer, null);
+                }
+                finally
+                {
+                    writer.Close();
+                }
             }
             catch (XsltCompileException xslta)
             {
                 Console.WriteLine("XMLTOHTML XSL : " + xslta.Message);
+                throw;
             }
             catch (Exception e)
             {
                 Console.WriteLine("XMLTOHTML : " + e.Message);
+                throw;
             }
         }
         #endregion
