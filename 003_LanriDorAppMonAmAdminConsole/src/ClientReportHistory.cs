@@ -69,7 +69,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 			XmlDocument xml = new XmlDocument();
 			xml.XmlResolver = null;
 			xml.LoadXml(xmlText);
-			SaveXml(temp_File,xml);
+			// The report is rendered from this file, so a failed write must not go unnoticed.
+			if(!SaveXml(temp_File,xml)) throw new IOException("Cannot write " + temp_File);
 		}
 
 		/// <summary>
@@ -111,9 +112,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 		}
 		
 		/// <summary>
-		/// Adds or replaces this report's entry in detail.xml. The values are inserted unescaped,
-		/// so '&lt;' or '&amp;' in a value makes LoadXml fail, and the catch then leaves the file
-		/// unchanged.
+		/// Adds or replaces this report's entry in detail.xml. The values are escaped; the
+		/// description is already markup. A failure to read or write the file is passed on.
 		/// </summary>
 		private void SaveDetail(Hashtable detail,string path)
 		{	
@@ -125,12 +125,12 @@ namespace LanriDor.AppMon.AmAdminConsole
 				string formatDesc = @"<description name=""{0}"">{1}</description>";
 				string insertDetail = "";
 
-				insertDetail += string.Format(formatDesc,"date",detail["date"].ToString());
-				insertDetail += string.Format(formatDesc,"computer",detail["computer"].ToString());
-				insertDetail += string.Format(formatDesc,"type",detail["detail:type"].ToString());
+				insertDetail += string.Format(formatDesc,"date",System.Security.SecurityElement.Escape(detail["date"].ToString()));
+				insertDetail += string.Format(formatDesc,"computer",System.Security.SecurityElement.Escape(detail["computer"].ToString()));
+				insertDetail += string.Format(formatDesc,"type",System.Security.SecurityElement.Escape(detail["detail:type"].ToString()));
 				if(detail["detail:status"]!=null)
 				{
-					insertDetail += string.Format(formatDesc,"status",detail["detail:status"].ToString());
+					insertDetail += string.Format(formatDesc,"status",System.Security.SecurityElement.Escape(detail["detail:status"].ToString()));
 				}
 				else
 				{
@@ -138,7 +138,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 				}
 				if(detail["detail:order"]!=null)
 				{
-					insertDetail += string.Format(formatDesc,"order",detail["detail:order"].ToString());
+					insertDetail += string.Format(formatDesc,"order",System.Security.SecurityElement.Escape(detail["detail:order"].ToString()));
 				}
 				else
 				{
@@ -146,7 +146,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 				}
 				if(detail["detail:summary"]!=null)
 				{
-					insertDetail += string.Format(formatDesc,"summary",detail["detail:summary"].ToString());
+					insertDetail += string.Format(formatDesc,"summary",System.Security.SecurityElement.Escape(detail["detail:summary"].ToString()));
 				}
 				else
 				{
@@ -212,7 +212,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 						doc.Save(path);
 					}
 				}
-				catch{}
+				catch{ throw; }
 			}
 		}
 
@@ -412,7 +412,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 			xml.LoadXml(xmlText);
 			try
 			{
-				SaveXml(temp_File,xml);
+				if(!SaveXml(temp_File,xml)) throw new IOException("Cannot write " + temp_File);
 			
 				string format = @"{0}/{1}/{2}/{3}/{4}";
 				string folder = string.Format(format,base_Directory,detail["server"].ToString(),
@@ -460,7 +460,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 			xml.LoadXml(xmlText);
 			try
 			{
-				SaveXml(temp_File,xml);
+				if(!SaveXml(temp_File,xml)) throw new IOException("Cannot write " + temp_File);
 			
 				string format = @"{0}/{1}/{2}/{3}/{4}";
 				string folder = string.Format(format,base_Directory,detail["server"].ToString(),
