@@ -38,6 +38,7 @@ namespace LanriDor.AppMon.AmAdminConsole {
 		private Hashtable		AllGroupsList = null;
 		private bool			Ascending = true;
 		private int			LastColumnSorted = -1;
+		private object			LastListSorted = null;
 		private bool			IsSendCommand = false;
 
 		private System.Windows.Forms.Label lblSHeader;
@@ -239,6 +240,8 @@ namespace LanriDor.AppMon.AmAdminConsole {
 			this.lstSelectedClients.Sorting = System.Windows.Forms.SortOrder.Ascending;
 			this.lstSelectedClients.TabIndex = 30;
 			this.lstSelectedClients.View = System.Windows.Forms.View.Details;
+			this.lstSelectedClients.ColumnClick += new System.Windows.Forms.ColumnClickEventHandler(this.lstSelectedClients_ColumnClick);
+			this.lstSelectedClients.DoubleClick += new System.EventHandler(this.lstSelectedClients_DoubleClick);
 			// 
 			// cmnSelectedClients
 			// 
@@ -487,7 +490,13 @@ namespace LanriDor.AppMon.AmAdminConsole {
 
 			msg = (string)ea.Data["message"];
 
-			CMsgBox.Error(this, msg);
+			// Like the result, the error may come off the UI thread; it ends the request. Save,
+			// which sends the full set of permissions, comes back only over a loaded list.
+			Invoke((MethodInvoker)delegate {
+				IsSendCommand = lstSoftwares.Items.Count <= 0; labStatus.Text = "";
+				UpdateCommandUI();
+				CMsgBox.Error(this, msg);
+			});
 		}		
 		
 		public void QueryStart(Object sender, CAmEventArgs ea) {
@@ -501,11 +510,14 @@ namespace LanriDor.AppMon.AmAdminConsole {
 		public void QueryResult(Object sender, CAmEventArgs ea) {
 			try {
 				// The listener may be called off the UI thread, so the handler runs through
-				// Invoke. Any failure of the call, such as when the form is already disposed, is
-				// dropped.
+				// Invoke. A reply the handler cannot take ends the request like an error; a
+				// failure because the form is already disposed is dropped.
 				Invoke(ThreadGate_QueryResult, new object[]{sender,ea});
-			} catch {
-
+			} catch(Exception e) {
+				if(IsHandleCreated) {
+					ea.Data["message"] = e.GetBaseException().Message;
+					QueryError(sender, ea);
+				}
 			}
 		}
 
@@ -1065,39 +1077,43 @@ namespace LanriDor.AppMon.AmAdminConsole {
 		}
 
 		private void lstSoftwares_ColumnClick(object sender, System.Windows.Forms.ColumnClickEventArgs e) {
-			// Ascending and LastColumnSorted are shared by all five lists, so column index alone
-			// decides toggling. Sorting column 0 of lstAllGroups and then column 0 of
-			// lstAllClients sorts the clients descending.
-			Ascending = (e.Column == LastColumnSorted) ? !Ascending : true;
+			// Ascending is shared by all five lists, so it toggles only for the same column of
+			// the list sorted last; another list starts ascending.
+			Ascending = (sender == LastListSorted && e.Column == LastColumnSorted) ? !Ascending : true;
 			LastColumnSorted = e.Column;
+			LastListSorted = sender;
 			lstSoftwares.ListViewItemSorter = new CListViewTextComparer(e.Column, Ascending);
 			lstSoftwares.Sort();
 		}
 
 		private void lstSelectedGroups_ColumnClick(object sender, System.Windows.Forms.ColumnClickEventArgs e) {
-			Ascending = (e.Column == LastColumnSorted) ? !Ascending : true;
+			Ascending = (sender == LastListSorted && e.Column == LastColumnSorted) ? !Ascending : true;
 			LastColumnSorted = e.Column;
+			LastListSorted = sender;
 			lstSelectedGroups.ListViewItemSorter = new CListViewTextComparer(e.Column, Ascending);
 			lstSelectedGroups.Sort();
 		}
 
 		private void lstAllGroups_ColumnClick(object sender, System.Windows.Forms.ColumnClickEventArgs e) {
-			Ascending = (e.Column == LastColumnSorted) ? !Ascending : true;
+			Ascending = (sender == LastListSorted && e.Column == LastColumnSorted) ? !Ascending : true;
 			LastColumnSorted = e.Column;
+			LastListSorted = sender;
 			lstAllGroups.ListViewItemSorter = new CListViewTextComparer(e.Column, Ascending);
 			lstAllGroups.Sort();
 		}
 
 		private void lstSelectedClients_ColumnClick(object sender, System.Windows.Forms.ColumnClickEventArgs e) {
-			Ascending = (e.Column == LastColumnSorted) ? !Ascending : true;
+			Ascending = (sender == LastListSorted && e.Column == LastColumnSorted) ? !Ascending : true;
 			LastColumnSorted = e.Column;
+			LastListSorted = sender;
 			lstSelectedClients.ListViewItemSorter = new CListViewTextComparer(e.Column, Ascending);
 			lstSelectedClients.Sort();
 		}
 
 		private void lstAllClients_ColumnClick(object sender, System.Windows.Forms.ColumnClickEventArgs e) {
-			Ascending = (e.Column == LastColumnSorted) ? !Ascending : true;
+			Ascending = (sender == LastListSorted && e.Column == LastColumnSorted) ? !Ascending : true;
 			LastColumnSorted = e.Column;
+			LastListSorted = sender;
 			lstAllClients.ListViewItemSorter = new CListViewTextComparer(e.Column, Ascending);
 			lstAllClients.Sort();
 		}
