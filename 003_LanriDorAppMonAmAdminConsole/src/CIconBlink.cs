@@ -133,10 +133,12 @@ namespace LanriDor.AppMon.AmAdminConsole
                         tree.SelectedImageIndex = n.orgIdx;
                         System.Drawing.Rectangle b = tree.Bounds;
                         // Widens the area to the left, so the redraw also covers the icon drawn
-                        // left of the node's label bounds.
+                        // left of the node's label bounds. A node already removed has no tree
+                        // to redraw.
                         b.X -= 48;
                         b.Width += 48;
-                        tree.TreeView.Invalidate(b);
+                        if (tree.TreeView != null)
+                            tree.TreeView.Invalidate(b);
 
                         foreach (ListViewItem item in n.list.Items)
                         {
