@@ -210,9 +210,11 @@ namespace LanriDor.AppMon.AmAdminConsole
 					{
 						foreach(string cat in changedCats)
 						{
-							// Prefix match ignoring case over the node path's length, so a changed
-							// category like "/details/a/b" also marks its parent "/details/a".
-							if(0 == string.Compare(draw.XmlPath, 0, cat, 0, pathLength, true))
+							// Prefix match ignoring case over the node path's length, ending at a
+							// separator, so a changed category like "/details/a/b" also marks its
+							// parent "/details/a" but not a sibling "/details/ab".
+							if(0 == string.Compare(draw.XmlPath, 0, cat, 0, pathLength, true)
+								&& (cat.Length == pathLength || '/' == cat[pathLength]))
 							{
 								idx = MapItemIcon(draw.XmlPath, "_changed");
 								subNode.ImageIndex = idx;
