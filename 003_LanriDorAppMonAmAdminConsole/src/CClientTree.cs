@@ -581,7 +581,7 @@ namespace LanriDor.AppMon.AmAdminConsole
                 }
 
                 // Rows are matched by IP. A machine with a new IP gets a new row, and unmatched
-                // old rows are never removed here.
+                // old rows are removed after the loop.
                 if (lvItems[rec.IP] != null)
                 {
                     ListViewItem item = (ListViewItem)lvItems[rec.IP];
@@ -596,6 +596,8 @@ namespace LanriDor.AppMon.AmAdminConsole
                     lv.Items.Add(item);
                 }
             }
+            foreach (ListViewItem item in lvItems.Values)
+                lv.Items.Remove(item);
 
             foreach (ColumnHeader ch in lv.Columns)
                 ch.Width = -2;
