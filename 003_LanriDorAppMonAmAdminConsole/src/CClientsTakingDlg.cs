@@ -481,6 +481,7 @@ namespace LanriDor.AppMon.AmAdminConsole
             dlg.Port = Port;
             dlg.QueryEngine = QueryEngine;
             dlg.ShowDialog( this );
+            dlg.Dispose();
         }
 	}
 }
