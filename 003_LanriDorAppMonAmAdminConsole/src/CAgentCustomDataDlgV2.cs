@@ -629,7 +629,10 @@ namespace LanriDor.AppMon.AmAdminConsole
         private void btnAdd_Click(object sender, System.EventArgs e)
         {
             CAgentAddCustomDataDlg Dlg = new CAgentAddCustomDataDlg();
-            if (DialogResult.OK == Dlg.ShowDialog(this)){
+            // The dialog's results are plain fields, which stay readable after Dispose.
+            DialogResult Result = Dlg.ShowDialog(this);
+            Dlg.Dispose();
+            if (DialogResult.OK == Result){
                 string capt = Dlg.CustomCaption.ToLower();
                 if (capt.Trim()==""){
                     CMsgBox.Error(this, "Please input caption.");
