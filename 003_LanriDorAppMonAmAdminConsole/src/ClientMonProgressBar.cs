@@ -59,6 +59,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 				{
 					components.Dispose();
 				}
+				PSpin.Dispose();
+				PBackground.Dispose();
 			}
 			base.Dispose( disposing );
 		}
