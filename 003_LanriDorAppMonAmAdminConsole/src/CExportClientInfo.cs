@@ -296,7 +296,14 @@ namespace LanriDor.AppMon.AmAdminConsole
 					}
 				}
 			} 
-			catch{}
+			catch(Exception e)
+			{
+				// The run ends here, so the form is handed back to the user.
+				CMsgBox.Error(this, e.Message);
+				btnStart.Enabled = true;
+				btnStop.Enabled = false;
+				btnClose.Enabled = true;
+			}
 		}
 
 		private void btnStart_Click(object sender, System.EventArgs e)
