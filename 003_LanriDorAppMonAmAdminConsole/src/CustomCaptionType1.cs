@@ -130,6 +130,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 					Invoke( DelEvent ) ;
 				}catch( System.Exception ex ) {
 					string	tempstr = ex.Message ;
+					CMsgBox.Error( this, tempstr ) ;
 				}
 			}
 		}

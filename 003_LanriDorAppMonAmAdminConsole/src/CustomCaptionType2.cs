@@ -215,6 +215,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 						Invoke( CustomEvent, new object[] { this.CustomData.Caption, el.GroupValues } ) ;
 					}catch( System.Exception ex ) {
 						string	tempstr = ex.Message ;
+						CMsgBox.Error( this, tempstr ) ;
 					}
 				}
 			}
@@ -235,6 +236,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 							Invoke( SelectedEvent, new object[] { this.CustomData.Caption, this.CustomData.Value } ) ;
 						}catch( System.Exception ex ) {
 							string	tempstr = ex.Message ;
+							CMsgBox.Error( this, tempstr ) ;
 						}
 					}
 				}
@@ -251,6 +253,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 					Invoke( DelEvent ) ;
 				}catch( System.Exception ex ) {
 					string	tempstr = ex.Message ;
+					CMsgBox.Error( this, tempstr ) ;
 				}
 			}
 		}
