@@ -143,6 +143,69 @@ public class CustomDataJobTests
 	}
 
 	[Fact]
+	public void ValueSortedFirst_DeselectedClient_EditCommit_FailedApply()
+	{
+		CAmConsoleView view = OpenMonitor();
+		bool commands = false, applyBack = false;
+		string kept = null;
+		OnCustomDataDlg( f =>
+		{
+			// "(none)" sorts before the placeholder, at index 0, and is still a value.
+			UiTest.Click( Editor( f, "Department" ), "btnEdit" );
+			ComboBox cbo = UiTest.Get<ComboBox>( Editor( f, "Department" ), "cboValue" );
+			cbo.SelectedIndex = cbo.Items.IndexOf( "(none)" );
+			Apply( f );
+			// three selected, the third deselected again: the choice reaches the first two only
+			ListView clients = UiTest.Get<ListView>( f, "lstUserView" );
+			clients.Items[0].Selected = false;
+			for ( int i = 1; i < 4; i++ ) clients.Items[i].Selected = true;
+			clients.Items[3].Selected = false;
+			kept = clients.Items[3].Text;
+			cbo.SelectedIndex = cbo.Items.IndexOf( "Sales" );
+			Apply( f );
+			// the server refuses Apply: the buttons come back
+			((CAgentCustomDataDlgV2)f).Service = "Down";
+			UiTest.Click( f, "btnApply" );
+			UiTest.Until( () => UiTest.Boxes.Exists( b => b.Contains( "Unknown function" ) ), "the error" );
+			applyBack = UiTest.Get<Button>( f, "btnApply" ).Enabled;
+		} );
+		UiTest.Answer( e =>
+		{
+			UiTest.Get<ListView>( e, "lstValue" ).Items[0].Selected = true;
+			UiTest.Click( e, "btnEdit" );
+			UiTest.Click( e, "txtValue_Leave" );
+			commands = UiTest.Get<Button>( e, "btnAdd" ).Enabled && UiTest.Get<Button>( e, "btnEdit" ).Enabled;
+			UiTest.Click( e, "btnAdd" );
+			UiTest.Get<TextBox>( e, "txtValue" ).Text = "(none)";
+			UiTest.Click( e, "txtValue_Leave" );
+			UiTest.Click( e, "btnClose" );
+			return true;
+		} );
+		UiTest.Click( view, "menuCustomData" );
+
+		Assert.True( commands );
+		Assert.True( applyBack );
+		Assert.Equal( "(none)|(none)|R&D|Sales|Support", Custom( view, "PC-SALES01", "Department" ) );
+		Assert.Equal( "Sales|(none)|R&D|Sales|Support", Custom( view, "PC-DEV02", "Department" ) );
+		Assert.Equal( "PC-OLD04", kept );
+		Assert.Equal( "Support|(none)|R&D|Sales|Support", Custom( view, kept, "Department" ) );
+		view.Close();
+	}
+
+	[Fact]
+	public void FieldAddedAgainWithOtherType_GetsItsEditor()
+	{
+		CAmConsoleView view = OpenMonitor();
+		object editor = null;
+		OnCustomDataDlg( f => { UiTest.Click( f, "btnAdd" ); editor = Editor( f, "Owner" ); } );
+		UiTest.Answer( a => { UiTest.Get<TextBox>( a, "txtCaption" ).Text = "Owner"; UiTest.Get<ComboBox>( a, "cboType" ).SelectedIndex = 1; UiTest.Click( a, "btnOK" ); return true; } );
+		UiTest.Click( view, "menuCustomData" );
+
+		Assert.IsType<CustomCaptionType2>( editor );
+		view.Close();
+	}
+
+	[Fact]
 	public void DeleteField_Apply_RemovesItFromEveryClient()
 	{
 		CAmConsoleView view = OpenMonitor();
@@ -206,19 +269,16 @@ public class CustomDataJobTests
 		view.Close();
 	}
 
-	[Fact]
-	public void Schedule_SetThenGet_RoundTrips()
+	// Opens Clients Taking's Schedule, changes the seeded task (Monday and Thursday 09:30) once it
+	// has loaded, OKs it, and returns the task the server then holds.
+	static CSchedTask Schedule( Action<Form> change )
 	{
 		CAmConsoleView view = OpenMonitor();
 		UiTest.Answer( d => { d.BeginInvoke( (MethodInvoker)delegate { UiTest.Click( d, "btnSchedule" ); d.Close(); } ); return true; } );
 		UiTest.Answer( s =>
 		{
-			// the seeded task: Monday and Thursday 09:30
 			if ( !UiTest.Get<CheckBox>( s, "chkThursday" ).Checked ) return false;
-			UiTest.Get<CheckBox>( s, "chkThursday" ).Checked = false;
-			UiTest.Get<CheckBox>( s, "chkEveryMonth" ).Checked = true;
-			UiTest.Get<ComboBox>( s, "cboMonthDay" ).SelectedIndex = 14;
-			UiTest.Get<DateTimePicker>( s, "dtMonthTime" ).Value = DateTime.Today.AddHours( 2 );
+			change( s );
 			UiTest.Click( s, "btnOK" );
 			return true;
 		} );
@@ -229,11 +289,31 @@ public class CustomDataJobTests
 		CSchedTask task = new CSchedTask();
 		Assert.True( task.FromXml( Call( view, "ServerAdmin", "get_schedule", "<parameters><param name='taskname' value='ClientTaking'/></parameters>" )
 			.SelectSingleNode( "/details/function/task" ) ) );
+		view.Close();
+		return task;
+	}
+
+	[Fact]
+	public void Schedule_SetThenGet_RoundTrips()
+	{
+		CSchedTask task = Schedule( s =>
+		{
+			UiTest.Get<CheckBox>( s, "chkThursday" ).Checked = false;
+			UiTest.Get<CheckBox>( s, "chkEveryMonth" ).Checked = true;
+			UiTest.Get<ComboBox>( s, "cboMonthDay" ).SelectedIndex = 14;
+			UiTest.Get<DateTimePicker>( s, "dtMonthTime" ).Value = DateTime.Today.AddHours( 2 );
+		} );
 		Assert.Equal( "create_job", task.FunctionName );
 		Assert.Single( task.Weekly );
 		Assert.Equal( 12, task.Monthly.Count );
 		CSchedTask.SMonthly month = (CSchedTask.SMonthly)task.Monthly[0];
 		Assert.Equal( "15 2:00", month.Day + " " + month.Hour + ":" + month.Minute.ToString( "00" ) );
-		view.Close();
+	}
+
+	[Fact]
+	public void Schedule_MonthlyWithNoDayChosen_RunsOnTheFirst()
+	{
+		CSchedTask task = Schedule( s => UiTest.Get<CheckBox>( s, "chkEveryMonth" ).Checked = true );
+		Assert.Equal( 1, ((CSchedTask.SMonthly)task.Monthly[0]).Day );
 	}
 }

@@ -330,6 +330,9 @@ namespace LanriDor.AppMon.AmAdminConsole
             this.labStatus.Visible = false;
             String Msg = (String)ea.Data["message"];
             CMsgBox.Error(this, Msg);
+            // A failed Apply or reload ends the busy state as its reply would.
+            BeginUpdate = false;
+            this.UpdateCommandUI();
         }
         public void QueryStart(object sender, CAmEventArgs ea)
         {
@@ -464,9 +467,8 @@ namespace LanriDor.AppMon.AmAdminConsole
                 }
 
                 if (lstUserView.SelectedItems.Count>1){
-                    if (SelectClientTemp == null){
-                        SelectClientTemp = new Hashtable();
-                    }
+                    // Rebuilt from the current selection, so a deselected client leaves it.
+                    SelectClientTemp = new Hashtable();
                     foreach (ListViewItem item in lstUserView.SelectedItems){
                         LanriDor.AppMon.Entities.CAgentRec AgentRec = (LanriDor.AppMon.Entities.CAgentRec)item.Tag;
                         // Items sharing a PostalCode count only once.
@@ -523,10 +525,12 @@ namespace LanriDor.AppMon.AmAdminConsole
                             switch(CustomData.CustomType){
                                 case 0:
                                     CustomCaptionType1 type1 = null;
-                                    if (CustomDataList[CustomData.Caption] == null){
+                                    // A cached editor of the other type (the field was added
+                                    // again with a new type) is replaced.
+                                    if (!(CustomDataList[CustomData.Caption] is CustomCaptionType1)){
                                         type1 = new CustomCaptionType1();
                                         type1.DelEvent = new DeleteButtonEventHandler(this.UpdateCommandUI);
-                                        CustomDataList.Add(CustomData.Caption, type1);
+                                        CustomDataList[CustomData.Caption] = type1;
                                     }else{
                                         type1 = (CustomCaptionType1)CustomDataList[CustomData.Caption];
                                     }
@@ -548,11 +552,11 @@ namespace LanriDor.AppMon.AmAdminConsole
                                     break;
                                 case 1:
                                     CustomCaptionType2 type2 = null;
-                                    if (CustomDataList[CustomData.Caption] == null){
+                                    if (!(CustomDataList[CustomData.Caption] is CustomCaptionType2)){
                                         type2 = new CustomCaptionType2();
                                         type2.CustomEvent = new CustomDataEventHandler(this.UpdateAllGroupValue);
                                         type2.DelEvent = new DeleteButtonEventHandler(this.UpdateCommandUI);
-                                        CustomDataList.Add(CustomData.Caption, type2);
+                                        CustomDataList[CustomData.Caption] = type2;
                                     }else{
                                         type2 = (CustomCaptionType2)CustomDataList[CustomData.Caption];
                                     }

@@ -293,6 +293,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 			UpdateCustomList();
 			AddClick = false;
 			EditClick = false;
+			UpdateCommandUI();
 		}
 
 		private void UpdateCustomList()

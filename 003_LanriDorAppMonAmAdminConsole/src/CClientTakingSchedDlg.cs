@@ -51,6 +51,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
+			// Day 1 until a day is chosen or read from the schedule, so monthly runs never get day 0.
+			cboMonthDay.SelectedIndex = 0;
 		}
 
 		/// <summary>

@@ -223,8 +223,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 		private void cboValue_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			if ( CustomData != null ) {
-				// Index 0 is treated as the placeholder and stored as an empty value.
-				if ( this.cboValue.SelectedIndex == 0 )
+				// The placeholder is stored as an empty value; a value sorted before it is kept.
+				if ( this.cboValue.Text == "<Select Value>" )
 					CustomData.Value = "";
 				else
 					CustomData.Value = this.cboValue.Text ;
