@@ -114,6 +114,60 @@ public class ReportsTests
 	}
 
 	[Fact]
+	public void ChangedComputersAreShownHiddenAndRestored()
+	{
+		CAmConsoleView View = UiTest.Open("Reports");
+		ListView Computers = UiTest.Get<ListView>(View, "lvComputer");
+		UiTest.Until(() => Computers.Items.Count == 4, "the computers");
+		ClientMonReportsDraw Draw = UiTest.Get<ClientMonReportsDraw>(View, "draw");
+		string[] Aid = Computers.Items.Cast<ListViewItem>().Select(I => ((CMachineMember)I.Tag).AID).ToArray();
+		Func<string> Shown = () => string.Join(",", Computers.Items.Cast<ListViewItem>()
+			.Select(I => Array.IndexOf(Aid, ((CMachineMember)I.Tag).AID) + (CMonIcon.Idx("pc on") == I.ImageIndex ? "" : "*")).OrderBy(S => S));
+		Func<int, string> Changed = I => "<machines><machine aid='" + Aid[I] + "'><category cid='5' hid='1'/></machine></machines>";
+
+		Draw.DrawComputerListEnable(Changed(0));
+		Draw.DrawComputerListEnable(Changed(1));
+		Assert.Equal("1*", Shown());
+		Draw.DrawComputerListEnable("");
+		Assert.Equal("0,1,2,3", Shown());
+
+		// The list rebuilt while machines are hidden: an empty reply brings back no old items.
+		Draw.DrawComputerListEnable(Changed(2));
+		View.QueryEngine.CallServiceFunction(View, "localhost", 0, "ClientMonSvr", "get_client_list", "", null, true);
+		UiTest.Until(() => Computers.Items.Count == 4, "the rebuilt list");
+		Draw.DrawComputerListEnable("");
+		Assert.Equal(4, Computers.Items.Count);
+		View.Close();
+	}
+
+	[Fact]
+	public void ExportersRescanned_HtmlTableHeaders_SummaryColonColumns()
+	{
+		ClientReportExporter Exporter = new ClientReportExporter();
+		Exporter.Reconnoiter();
+		Exporter.Reconnoiter();
+		Assert.Equal("CSV,Excel", string.Join(",", Exporter.FactoryList.Keys.Cast<string>().OrderBy(K => K)));
+
+		DataTable Table = new DataTable("CPU");
+		Table.Columns.Add("MachineName");
+		Table.Columns.Add("CountName");
+		Table.Columns.Add("CPU:Name:Value");
+		Table.Rows.Add("PC-DEV02", "1", "Pentium");
+		Assert.Contains("<TD>CPU:Name:Value</TD>", XMLUtil.DataSetToHtml(Table));
+
+		string Dir = Path.Combine(Path.GetTempPath(), "summary" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(Dir);
+		DataSet Set = new DataSet("Reports");
+		Set.Tables.Add(Table);
+		Set.WriteXml(Path.Combine(Dir, "data.xml"), XmlWriteMode.WriteSchema);
+		XMLUtil.XSLSummary(null, Path.Combine(Dir, "data.xml"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Reports/template/Report.xsl"), Path.Combine(Dir, "out.xsl"));
+		XMLUtil.XMLToHtmlFile(Path.Combine(Dir, "out.xsl"), Path.Combine(Dir, "data.xml"), Path.Combine(Dir, "out.html"));
+		string Html = File.ReadAllText(Path.Combine(Dir, "out.html"));
+		Directory.Delete(Dir, true);
+		Assert.Contains("Pentium", Html);
+	}
+
+	[Fact]
 	public void DetailGroupsTakeOnlyTheirOwnTables()
 	{
 		string Dir = Path.Combine(Path.GetTempPath(), "detail" + Guid.NewGuid().ToString("N"));

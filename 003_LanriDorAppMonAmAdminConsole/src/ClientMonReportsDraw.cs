@@ -41,6 +41,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 			view.SuspendLayout();
 			// Any parse or attribute failure leaves the list empty rather than partly filled.
 			lv.Items.Clear();
+			// Machines hidden from the old list are not restored into the new one.
+			TempTreeNode = null;
 			//使用try-catch机制
 			//以防止可能出现的异常情况
 			//若出现异常，则遍历从的数据清零
@@ -106,6 +108,13 @@ namespace LanriDor.AppMon.AmAdminConsole
 					//Example: GetQueryCategoryChangedAll.xml
 					XmlNodeList items = doc.SelectNodes("/machines/machine");
 
+					// Machines hidden by the last reply are judged again by this one.
+					foreach (ListViewItem lvItem in TempTreeNode.Values)
+					{
+						lv.Items.Add(lvItem);
+					}
+					TempTreeNode.Clear();
+
 					foreach (XmlNode item in items)
 					{
 						String AID = item.Attributes["aid"].InnerText;
@@ -165,6 +174,13 @@ namespace LanriDor.AppMon.AmAdminConsole
 				else
 				{
 					// 完全没有异动
+					// Restored items are appended, so they come back at the end of the list, not
+					// at their former position; they are reset with the rest below.
+					foreach (ListViewItem lvItem in TempTreeNode.Values)
+					{
+						lv.Items.Add(lvItem);
+					}
+
 					foreach (ListViewItem lvItem in lv.Items)
 					{
 						CMachineMember member = (CMachineMember)lvItem.Tag;
@@ -173,13 +189,6 @@ namespace LanriDor.AppMon.AmAdminConsole
 							member.CategoryMember = null;
 							lvItem.ImageIndex = CMonIcon.Idx("pc on");
 						}
-					}
-
-					// Restored items are appended, so they come back at the end of the list, not
-					// at their former position.
-					foreach (ListViewItem lvItem in TempTreeNode.Values)
-					{
-						lv.Items.Add(lvItem);
 					}
 
 					// Reset to null; the next call recreates the table.

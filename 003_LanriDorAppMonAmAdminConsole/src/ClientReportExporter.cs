@@ -46,8 +46,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 		}
 		/// <summary>
 		/// Scans the program folder for files ending in Exporter.dll and registers every module
-		/// each factory offers. It has no dedupe of factory types, so a second run hits the same
-		/// factory type again and the Add below throws.
+		/// each factory offers. A factory type seen again (a second run, or two DLLs reporting
+		/// the same type) is registered once.
 		/// </summary>
 		public void Reconnoiter()
 		{
@@ -70,9 +70,7 @@ namespace LanriDor.AppMon.AmAdminConsole
 						string factoryType = ExporterFactoryInstance.GetFactoryType;
 						if(factoryType!="")
 						{
-							// Hashtable.Add throws on a duplicate key, so two DLLs that report the
-							// same factory type stop the whole scan here.
-							FactoryList.Add(factoryType,factoryType);
+							FactoryList[factoryType] = factoryType;
 							try
 							{
 								System.Xml.XmlDocument doc = new System.Xml.XmlDocument();

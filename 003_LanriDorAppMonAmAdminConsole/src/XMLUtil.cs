@@ -37,9 +37,7 @@ namespace LanriDor.AppMon.AmAdminConsole
             {
                 columns += string.Format(columnStyle, column.ColumnName);
             }
-            // Header row is written into rows but the return value uses only sb, so the column
-            // names never reach the output.
-            rows += string.Format(rowStyle, columns);
+            sb.AppendFormat(rowStyle, columns);
             columns = string.Empty;
             foreach (DataRow row in dt.Rows)
             {
@@ -171,7 +169,7 @@ namespace LanriDor.AppMon.AmAdminConsole
                             }
                             else
                             {
-                                subFirstRow += string.Format(firstRowFormat, Column.ColumnName.Replace(" ", "_x0020_"));
+                                subFirstRow += string.Format(firstRowFormat, Column.ColumnName.Replace(" ", "_x0020_").Replace(":", "_x003A_"));
                             }
                         }
                     }
@@ -194,7 +192,7 @@ namespace LanriDor.AppMon.AmAdminConsole
                     }
                     else
                     {
-                        subFirstRow += string.Format(firstRowFormat, indexColumn.ColumnName.Replace(" ", "_x0020_"));
+                        subFirstRow += string.Format(firstRowFormat, indexColumn.ColumnName.Replace(" ", "_x0020_").Replace(":", "_x003A_"));
                     }
                 }
                 // The group table's section is prepended so it appears above the per-table
