@@ -189,6 +189,24 @@ public class ClientMonViewTests : IDisposable
 	}
 
 	[Fact]
+	public void ProgressReleasesEachPicture_ClosingStopsTimers()
+	{
+		ClientMonProgressBar bar = new ClientMonProgressBar(view);
+		bar.StartProcess("Test");
+		Panel spin = UiTest.Get<Panel>(bar, "panelSpin");
+		UiTest.Until(() => null != spin.BackgroundImage, "a tick");
+		System.Drawing.Image first = spin.BackgroundImage;
+		UiTest.Until(() => first != spin.BackgroundImage, "the next tick");
+		Assert.Throws<ArgumentException>(() => first.Width);   // released
+		bar.StopProcess();
+		bar.Dispose();
+
+		view.Close();
+		foreach (string timer in new string[] { "ClientTimer", "RefreshTimer", "TreeTimer" })
+			Assert.False(UiTest.Get<Timer>(view, timer).Enabled, timer);
+	}
+
+	[Fact]
 	public void AssetChangedMonitoringKeepsFlags()
 	{
 		Func<TreeView, TreeNode> software = t => { foreach (TreeNode n in t.Nodes) if (n.Text == "Software") return n; return null; };

@@ -87,7 +87,11 @@ namespace LanriDor.AppMon.AmAdminConsole {
 			this.FilterClicked = false;
 		}
 
-		override protected void Dispose( bool disposing ) {	base.Dispose( disposing ); }
+		override protected void Dispose( bool disposing ) {
+			// The timers are not components of the view: stop them with it.
+			if( disposing ) { TreeTimer.Dispose(); ClientTimer.Dispose(); RefreshTimer.Dispose(); }
+			base.Dispose( disposing );
+		}
 
 		#region Component Designer generated code
 		/// <summary>

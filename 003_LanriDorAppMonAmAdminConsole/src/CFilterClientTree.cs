@@ -142,7 +142,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 			try
 			{
 				// フィルター用の情報の初期化
-				if( AClientTree.GroupFilterCondition!=null ){
+				// With no condition set every client is kept, as BuildRoot falls back to no filter.
+				{
 					foreach (XmlNode ClientInfo in clients) {
 						LanriDor.AppMon.Entities.CAgentRec rec = new LanriDor.AppMon.Entities.CAgentRec();
 						if (rec.FromXml(ClientInfo)) {

@@ -239,7 +239,12 @@ namespace LanriDor.AppMon.AmAdminConsole
             g.DrawImage(PSpin, new Rectangle(0, 0, 100, 106), 0, 0, 100, 106, GraphicsUnit.Pixel);
             
             h.DrawImage(TempSpin, new Rectangle(0, 0, 100, 106), 0, 0, 100, 106, GraphicsUnit.Pixel);
+            g.Dispose(); h.Dispose(); matrix.Dispose(); TempSpin.Dispose();
+            // The last tick's picture is released once the new one is shown.
+            Image OldBackground = panelSpin.BackgroundImage;
             panelSpin.BackgroundImage = TempBackground;
+            if (OldBackground != null)
+                OldBackground.Dispose();
 
             Color Gray = lblHeaderText.ForeColor;
             // The heading grey moves by 20 per tick and reverses at the 100 and 230 bounds; for
