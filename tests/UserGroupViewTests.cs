@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
@@ -183,6 +184,13 @@ public class UserGroupViewTests
 			// A group the server marks not editable can be neither edited nor removed.
 			Select( list, "Administrators" );
 			Assert.False( UiTest.Get<Button>( view, "btnEdit" ).Enabled || UiTest.Get<Button>( view, "btnRemove" ).Enabled );
+			// nor through the menu's keys, Del and F2
+			foreach ( Keys key in new Keys[] { Keys.Delete, Keys.F2 } )
+			{
+				Message msg = Message.Create( view.Handle, 0x100, (IntPtr)key, IntPtr.Zero );
+				typeof(Form).GetMethod( "ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic ).Invoke( view, new object[] { msg, key } );
+			}
+			Assert.Empty( UiTest.Boxes );
 			Select( list, "ops" );
 			Assert.True( UiTest.Get<Button>( view, "btnEdit" ).Enabled && UiTest.Get<Button>( view, "btnRemove" ).Enabled );
 		}

@@ -468,9 +468,10 @@ namespace LanriDor.AppMon.AmAdminConsole
 			if(lvDetails.SelectedItems.Count > 0)
 			{
 				this.TextLabelSmall = lvDetails.SelectedItems[0].Text;
-				// Edit and Remove are enabled only when the row's third cell is exactly "true".
-				// When the selection becomes empty, the buttons keep whatever state they last had.
-				btnEdit.Enabled = btnRemove.Enabled = (("true" == lvDetails.SelectedItems[0].SubItems[2].Text) ? true : false);
+				// Edit and Remove are enabled only when the row's third cell is exactly "true"; their
+				// menu items (F2, Del) follow. When the selection becomes empty, they keep whatever
+				// state they last had.
+				btnEdit.Enabled = btnRemove.Enabled = menuEdit.Enabled = menuRemove.Enabled = (("true" == lvDetails.SelectedItems[0].SubItems[2].Text) ? true : false);
 			}
 		}
 	}
