@@ -2,6 +2,7 @@ using System;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using LanriDor.AppMon.AmAdminConsole;
+using LanriDor.AppMon.AmAdminEvent;
 using Xunit;
 
 // "License Control..." of the Client Monitor view and the dialogs it opens, against the server
@@ -131,6 +132,43 @@ public class LicenceTests
 			UiTest.Until( () => 4 == Softwares( f ).Items.Count, "the list without MATLAB" );
 			Assert.Null( Row( f, "MATLAB 7.0" ) );
 			Assert.Contains( "Information: Deleted.", UiTest.Boxes );
+		} );
+	}
+
+	// Takes every call and never answers it.
+	class CNoReply : LanriDor.AppMon.IAmQueryEngine
+	{
+		public bool CallServiceFunction( IAmQueryListener l, string s, int p, string sv, string fn, string prm, object u, bool r ) { return true; }
+		public bool CallServiceFunction( IAmQueryListener l, string us, string pw, string s, int p, string sv, string fn, string prm, object u, bool r ) { return true; }
+	}
+
+	[Fact]
+	public void FailedDeleteGivesTheCommandsBack()
+	{
+		License( f =>
+		{
+			CClientMonSoftwareLicense dlg = (CClientMonSoftwareLicense)f;
+			string service = dlg.Service;
+			dlg.Service = "Down";   // the engine ends the call in QueryError
+			UiTest.Answer( DialogResult.Yes );
+			UiTest.Click( f, "btnDelete" );
+			UiTest.Until( () => 3 == UiTest.Boxes.Count, "the error" );
+			Assert.True( Ready( f ) && UiTest.Get<Button>( f, "btnDelete" ).Enabled );
+			Assert.Equal( "", UiTest.Get<Label>( f, "labStatus" ).Text );
+
+			// A reply without data cannot be read: shown as an error, the commands come back.
+			dlg.Service = service;
+			LanriDor.AppMon.IAmQueryEngine engine = dlg.QueryEngine;
+			dlg.QueryEngine = new CNoReply();
+			UiTest.Answer( DialogResult.Yes );
+			UiTest.Click( f, "btnDelete" );
+			CAmEventArgs ea = new CAmEventArgs();
+			ea.Data["@function"] = "delete_software_license";
+			dlg.QueryResult( null, ea );
+			dlg.QueryEngine = engine;
+			Assert.True( Ready( f ) );
+			Assert.Equal( 5, UiTest.Boxes.Count );
+			Assert.StartsWith( "Error", UiTest.Boxes[4] );
 		} );
 	}
 

@@ -380,10 +380,26 @@ namespace LanriDor.AppMon.AmAdminConsole
 
 		}
 		#endregion
+		/// <summary>
+		/// On the UI thread, as QueryResult: the failed request is no longer outstanding, so the
+		/// commands come back. An error arriving after Close is dropped.
+		/// </summary>
 		public void QueryError(object sender,LanriDor.AppMon.AmAdminEvent.CAmEventArgs ea)
 		{
 			string message = (string)ea.Data["message"];
-			CMsgBox.Error( this, message);
+			try
+			{
+				this.Invoke( (MethodInvoker)delegate
+				{
+					IsSendCommand = false;
+					labStatus.Text="";
+					UpdateCommandUI();
+					CMsgBox.Error( this, message);
+				});
+			}
+			catch
+			{
+			}
 		}
 		public void QueryStart(object sender,LanriDor.AppMon.AmAdminEvent.CAmEventArgs ea)
 		{
@@ -394,7 +410,8 @@ namespace LanriDor.AppMon.AmAdminConsole
 		/// <summary>
 		/// Runs on whichever thread delivers the reply. Invoke moves the work to the UI thread and
 		/// blocks until it finishes. Invoke throws once the form's handle is gone, for example
-		/// after Close has disposed it, and the catch drops that late reply.
+		/// after Close has disposed it, and the catch drops that late reply; a reply the handler
+		/// fails on is reported as a query error.
 		/// </summary>
 		public void QueryResult(object sender,LanriDor.AppMon.AmAdminEvent.CAmEventArgs ea)
 		{
@@ -402,9 +419,13 @@ namespace LanriDor.AppMon.AmAdminConsole
 			{
 				this.Invoke( this.ThreadGate_QueryResult, new object[2]{sender, ea});
 			}
-			catch
+			catch(Exception ex)
 			{
-				// don't care
+				if(!this.IsDisposed)
+				{
+					ea.Data["message"] = ex.GetBaseException().Message;
+					QueryError(sender, ea);
+				}
 			}
 		}
 		public void OnQueryResult(object sender,LanriDor.AppMon.AmAdminEvent.CAmEventArgs ea)
